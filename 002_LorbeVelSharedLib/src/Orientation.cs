@@ -1,0 +1,11 @@
+using System.ComponentModel;
+
+namespace LorbeVelSharedLib
+{
+    public enum Orientation
+    {
+        [Description("Portrait")] Portrait,
+        [Description("Landscape")] Landscape,
+
+    }
+}

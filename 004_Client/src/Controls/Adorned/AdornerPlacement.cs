@@ -1,0 +1,8 @@
+using System.Windows.Controls;
+using CustomExtension;
+using CustomExtension.UIFunctions.Find;
+
+namespace Client.Controls.Adorned
+{
+    public enum AdornerPlacement { Inside, Outside}
+}

@@ -1,0 +1,7 @@
+namespace Client
+{
+    public class LoadingRow
+    {
+        public string Message { get; set; }
+    }
+}
