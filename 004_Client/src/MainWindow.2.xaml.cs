@@ -7,7 +7,6 @@ namespace Client
 	using CoreServiceNamesLib;
 	using Microsoft.Win32;
 	using Newtonsoft.Json;
-	using OpenAPIClient.Internals;
 	using Patagames.Pdf.Net.Controls.Wpf;
 	using System;
 	using System.Collections.Generic;
@@ -260,7 +259,7 @@ namespace Client
 										if (metaData.ErrorMessages.Count > 0)
 										{
 											string errorMessage = "";
-											metaData.ErrorMessages.ForEach(item => errorMessage += "," + item);
+											metaData.ErrorMessages.ForEach(item => errorMessage += "," + item.Message);
 											doc.ErrorMessages = metaData.ErrorMessages;
 											throw new ArgumentException(errorMessage);
 										}
@@ -419,12 +418,6 @@ namespace Client
 		}
 
 		#endregion Methods
-
-		#region Properties
-
-		private AutoSession AutoSession { get; set; }
-
-		#endregion Properties
 
 		#region Eventhandling
 
@@ -616,7 +609,7 @@ namespace Client
 
 		private void Window_ContentRendered(object sender, EventArgs e)
 		{
-			if (Arguments.Modus == Argument.Workflow.Normal ||
+			if (Arguments.Modus == Argument.Workflow.Manual ||
 				Arguments.Modus == Argument.Workflow.Validate)
 			{
 				Activate();
@@ -655,7 +648,7 @@ namespace Client
 				if (coreServiceLoggedIn && currentUserInfo != null)
 				{
 					List<string> roles = new List<string>();
-					roles.AddRange(RoleNames.Group[RoleNames.Level.UserData]);
+					roles.AddRange(RoleNames.Group[RoleNames.Level.Admins]);
 					roles.Add("CompanyUserUpdatesAllowed");
 					if (UserHasRole(currentUserInfo, roles) && installFoundUpdate == true)
 					{
@@ -669,7 +662,7 @@ namespace Client
 		private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			if (Businesslogic.Document.DocumentsToProceed(documents) > 0 &&
-				Arguments.Modus == Argument.Workflow.Normal &&
+				Arguments.Modus == Argument.Workflow.Manual &&
 				!Settings.Default.NoAlertOnClose)
 			{
 				if (MessageBox.Show("Es wurden noch nicht alle Dokumente versendet!\n\nlorbeVel beenden?", "lorbeVel beenden?", MessageBoxButton.YesNo, MessageBoxImage.Exclamation, MessageBoxResult.No) == MessageBoxResult.Yes)
@@ -716,7 +709,7 @@ namespace Client
 
 			if (!e.Cancel)
 			{
-				if (Arguments.Modus == Argument.Workflow.Normal &&
+				if (Arguments.Modus == Argument.Workflow.Manual &&
 					Settings.Default.ColorDuplexLastValues)
 				{
 					if (!Arguments.ColorArgumentLocked)

@@ -1,5 +1,4 @@
 using Client.Businesslogic;
-using Client.CoreService;
 using Client.Entities;
 using Client.Model;
 using Client.Properties;
@@ -23,8 +22,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Forms = System.Windows.Forms;
-using Global = Client.Status.Global;
-using Model = Client.Model.Model;
 using Patagames.Pdf.Enums;
 using static Client.Entities.Argument;
 using System.Windows.Interop;
@@ -740,24 +737,24 @@ namespace Client
 
 		private void AddressAdjustmentSetButtonApplyText()
 		{
-			this.buttonApplyCorrection.Content = this.addressAdjustmentButtonApplyText;
+			this.buttonApplyCorrection.Content = addressAdjustmentButtonApplyText;
 			this.buttonApplyCorrection.Background = new SolidColorBrush(Colors.MediumSeaGreen);
 		}
 
 		private void AddressAdjustmentSetButtonEditText()
 		{
-			this.buttonApplyCorrection.Content = this.addressAdjustmentButtonEditText;
+			this.buttonApplyCorrection.Content = addressAdjustmentButtonEditText;
 			this.buttonApplyCorrection.Background = new SolidColorBrush(Colors.WhiteSmoke);
 		}
 
 		private bool AddressAdjustmentButtonIsApply()
 		{
-			return (string)this.buttonApplyCorrection.Content == this.addressAdjustmentButtonApplyText;
+			return (string)this.buttonApplyCorrection.Content == addressAdjustmentButtonApplyText;
 		}
 
 		private bool AddressAdjustmentButtonIsEdit()
 		{
-			return (string)this.buttonApplyCorrection.Content == this.addressAdjustmentButtonEditText;
+			return (string)this.buttonApplyCorrection.Content == addressAdjustmentButtonEditText;
 		}
 
 		private void LabelOption_MouseDown(object sender, MouseButtonEventArgs e)

@@ -176,7 +176,7 @@ namespace Client
                         bool encryptionHardError = false;
 
                         documentEncryptionInfo.ContainerName = this.coreSystemPublicKey.ContainerName;
-                        documentEncryptionInfo.Checksum = CalbeTor.ShaTools.GetHash(documentInfo.PdfContent, CalbeTor.ShaTools.Algorithm.SHA256);
+                        documentEncryptionInfo.Checksum = CalbeTor.ShaTools.GetHash(documentInfo.PdfContent, CalbeTor.ShaTools.Algorithm.Sha256);
                         if (documentEncryptionInfo.Checksum == null)
                         {
                             encryptionHardError = true;

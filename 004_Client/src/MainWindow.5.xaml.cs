@@ -8,9 +8,6 @@ using System.Windows;
 using System.Windows.Media;
 using Client.Businesslogic;
 using Client.Entities;
-using Client.FileStatusCenter;
-using Client.Forms;
-using Client.OnlineStatus;
 using ClientOpenApi;
 using LorbeVelSharedLib;
 
@@ -243,7 +240,7 @@ namespace Client
                 buttonPostalOutBox.IsEnabled = true;
             }
 
-            if (Arguments.Modus == Argument.Workflow.Normal)
+            if (Arguments.Modus == Argument.Workflow.Manual)
             {
                 if (Properties.Settings.Default.OverlayActive)
                 {

@@ -14,8 +14,6 @@ namespace Client
     using CalbeTor;
     using ClientOpenApi;
     using Client.Entities;
-    using Client.API;
-    using ClientResources;
     
     /// <summary>
     /// Interaktionslogik für MainWindow.xaml

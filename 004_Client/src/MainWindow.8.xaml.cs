@@ -868,7 +868,7 @@ namespace Client
 
         private void CheckPasswordExpired()
         {
-            if (this.Arguments.Modus != Entities.Argument.Workflow.Document)
+            if (this.Arguments.Modus != Entities.Argument.Workflow.Manual)
             {
                 return;
             }

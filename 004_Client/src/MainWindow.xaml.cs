@@ -20,9 +20,7 @@ using CredentialManagement;
 using Client.Helpers;
 using Client.Helpers.AddressAdjustmentArea;
 using Client.Helpers.SeparatorArea;
-using Client.Helpers.Validations;
 using Microsoft.Win32;
-using Client.Forms.MainWindowView;
 using System.Net.Http;
 
 namespace Client

@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 
 using System.Drawing;
 
+using Patagames.Pdf;
 using Patagames.Pdf.Enums;
 using Patagames.Pdf.Net;
 

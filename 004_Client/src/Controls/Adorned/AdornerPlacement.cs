@@ -1,6 +1,4 @@
 using System.Windows.Controls;
-using CustomExtension;
-using CustomExtension.UIFunctions.Find;
 
 namespace Client.Controls.Adorned
 {
