@@ -1,5 +1,5 @@
 /*
- * Client for the lorbeVel server's REST API. Every call sends its body (if any) as JSON to a path
+ * Client for the mail service's REST API. Every call sends its body (if any) as JSON to a path
  * below the base URL and reads the JSON result; a status other than 2xx throws an
  * HttpRequestException. The caller puts the bearer token on the HttpClient after login.
  */
