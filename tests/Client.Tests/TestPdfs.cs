@@ -1,0 +1,76 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using LorbeVelSharedLib;
+using Patagames.Pdf.Net;
+
+namespace Client.Tests
+{
+    /// <summary>
+    /// Builds small A4 PDFs for tests (written with the PDF stand-in, so with real fonts) and reads
+    /// their text back with PdfPig, independently of the code under test.
+    /// </summary>
+    public static class TestPdfs
+    {
+        public const float A4Width = 595f;
+        public const float A4Height = 842f;
+
+        /// <summary>A text block; Left/Top in mm from the top-left corner of the page, lines split at '\n'.</summary>
+        public class Text
+        {
+            public float Left = 25f;
+            public float Top = 50f;
+            public float FontSize = 11f;
+            public string Value;
+
+            public Text(string value, float left = 25f, float top = 50f)
+            {
+                Value = value;
+                Left = left;
+                Top = top;
+            }
+        }
+
+        /// <summary>One page per text, each at 25 mm from the left and 50 mm from the top.</summary>
+        public static byte[] Letter(params string[] pageTexts)
+        {
+            return Pages(pageTexts.Select(t => new[] { new Text(t) }).ToArray());
+        }
+
+        /// <summary>One page per array of text blocks (an empty array gives an empty page).</summary>
+        public static byte[] Pages(params Text[][] pages)
+        {
+            using (PdfDocument doc = PdfDocument.CreateNew())
+            using (var stream = new MemoryStream())
+            {
+                PdfFont font = PdfFont.CreateFont(doc, "Arial");
+                for (int p = 0; p < pages.Length; p++)
+                {
+                    doc.Pages.InsertPageAt(p, A4Width, A4Height);
+                    PdfPage page = doc.Pages[p];
+                    foreach (Text text in pages[p])
+                    {
+                        string[] lines = (text.Value ?? "").Split('\n');
+                        for (int i = 0; i < lines.Length; i++)
+                        {
+                            float baseline = A4Height - Convertion.MmToPoints(text.Top) - text.FontSize * (1.2f * i + 1f);
+                            page.PageObjects.Add(PdfTextObject.Create(lines[i], Convertion.MmToPoints(text.Left), baseline, font, text.FontSize));
+                        }
+                    }
+                    page.GenerateContent();
+                }
+                doc.Save(stream);
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>The text of each page (PdfPig, words joined by spaces).</summary>
+        public static List<string> PageTexts(byte[] pdf)
+        {
+            using (var doc = UglyToad.PdfPig.PdfDocument.Open(pdf))
+            {
+                return doc.GetPages().Select(p => string.Join(" ", p.GetWords().Select(w => w.Text))).ToList();
+            }
+        }
+    }
+}
