@@ -282,6 +282,10 @@ namespace Client
 									}
 									doc.SetPza(zpID, zpZA, zpAB, zpOPT);
 									doc.ValidatePdf();
+									if (AddSessionProcessSteps(doc, session.Para))
+									{
+										DocumentProcess(doc);
+									}
 								}
 							}
 						}
@@ -415,6 +419,37 @@ namespace Client
 			DocumentRemoveAll();
 			log.Debug($"Pdfs in pdfFiles: {pdfFiles.Count}");
 			log.Debug($"Pdfs in Documents: {documents.Count}");
+		}
+
+		/// <summary>
+		/// Process steps from the hot-folder keys of parameter.txt (moveH/moveV, overlay/overlayPages,
+		/// addressAdjustment/coverSheet, written by HotFolderWindow); true if a step was added.
+		/// </summary>
+		private bool AddSessionProcessSteps(Businesslogic.Document doc, Parameter para)
+		{
+			bool added = false;
+			if (para.MoveH != 0 || para.MoveV != 0)
+			{
+				doc.AddOrUpdateProcessStep(Businesslogic.Document.ProcessStepId.MoveContent, new Businesslogic.Document.MoveContentParameters { HorizontalOffset = para.MoveH, VertialOffset = para.MoveV, Pages = new List<int> { 1 }, AllPages = false });
+				added = true;
+			}
+			if (para.Overlay != null && OverlayLoad(para.Overlay))
+			{
+				doc.AddOrUpdateProcessStep(Businesslogic.Document.ProcessStepId.Overlay, new Businesslogic.Document.OverlayParameters { OverlayContent = overlayPdf.GetContent(), AllPages = para.OverlayAllPages });
+				added = true;
+			}
+			if (para.AddressAdjustment != null && doc.OptimizeAddressPossible())
+			{
+				addressAdjustment.setAreasAndExtraOptions(para.AddressAdjustment);
+				if (para.CoverSheet.HasValue)
+				{
+					addressAdjustment.SetExtraOptionCoverSheet(para.CoverSheet.Value);
+				}
+				addressAdjustmentSelected = para.AddressAdjustment;
+				AddressAdjustmentUpdateProcessing(doc);
+				added = true;
+			}
+			return added;
 		}
 
 		#endregion Methods

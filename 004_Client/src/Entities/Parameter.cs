@@ -26,6 +26,16 @@ namespace Client.Entities {
     public string FolderPath { get; private set; }
     public DateTime FileDate { get; private set; }
 
+    // Hot-folder values (HotFolderWindow writes them; absent keys leave the letter unchanged):
+    // content offsets in mm, letterhead PDF and "all" pages or first page, address adjustment preset
+    // and its cover sheet option (null = as stored in the preset).
+    public int MoveH { get; private set; }
+    public int MoveV { get; private set; }
+    public string Overlay { get; private set; }
+    public bool OverlayAllPages { get; private set; }
+    public string AddressAdjustment { get; private set; }
+    public bool? CoverSheet { get; private set; }
+
     /// <summary>
     /// FolderPath and FileDate are overwritten even when reading fails; the other values then keep
     /// whatever they held before.
@@ -36,6 +46,7 @@ namespace Client.Entities {
 
       FileDate = new DateTime(1999, 1, 1);
       string line, user = null, checkUser = null, prio = null, duplex = null, color = null, bzlDe = null, bzlXq = null, pzaId = null, pzaAz = null, pzaSender = null, pzaOptions = null;
+      string moveH = null, moveV = null, overlay = null, overlayPages = null, addressAdjustment = null, coverSheet = null;
       FolderPath = Folder;
       var file = Path.Combine(Folder, "parameter.txt");
       try {
@@ -56,9 +67,24 @@ namespace Client.Entities {
             if (pzaAz == null) pzaAz = GetArgument(line, "pzaAz");
             if (pzaSender == null) pzaSender = GetArgument(line, "pzaSender");
             if (pzaOptions == null) pzaOptions = GetArgument(line, "pzaOptions");
+            if (moveH == null) moveH = GetArgument(line, "moveH");
+            if (moveV == null) moveV = GetArgument(line, "moveV");
+            if (overlay == null) overlay = GetArgument(line, "overlay");
+            if (overlayPages == null) overlayPages = GetArgument(line, "overlayPages");
+            if (addressAdjustment == null) addressAdjustment = GetArgument(line, "addressAdjustment");
+            if (coverSheet == null) coverSheet = GetArgument(line, "coverSheet");
           }
         }
         Setzen(user, checkUser, prio, duplex, color, bzlDe, bzlXq, pzaId, pzaAz, pzaSender, pzaOptions);
+        int.TryParse(moveH, out int h);
+        int.TryParse(moveV, out int v);
+        MoveH = h;
+        MoveV = v;
+        Overlay = string.IsNullOrWhiteSpace(overlay) ? null : overlay;
+        OverlayAllPages = overlayPages != null && (overlayPages.ToLower() == "all" || overlayPages.ToLower() == "allpages");
+        AddressAdjustment = string.IsNullOrWhiteSpace(addressAdjustment) ? null : addressAdjustment;
+        CoverSheet = null;
+        if (bool.TryParse(coverSheet, out bool cover)) CoverSheet = cover;
         return true;
       } catch {
         log.Error(@"Text-Datei: ""Parameter"" im Ordner existiert nicht!");
