@@ -85,7 +85,7 @@ namespace Client.Entities {
       Versandtstatus = versStatus;
       Timestamp = timestamp;
       Fullname = fullFilename;
-      if (Fullname != null) {
+      if (!string.IsNullOrEmpty(Fullname)) {
         var sessionId = new DirectoryInfo(Path.GetDirectoryName(Fullname)).Name;
         SessionId = sessionId.Substring(0, 9);
       }

@@ -221,7 +221,7 @@ namespace Client.Entities
                     }
 
                     var plog = new PdfStatus(id, abPfad, SessionName);
-                    plog.SetPdfStatus(false, file, error, tsp);
+                    plog.SetPdfStatus(type == "sent", file, error, tsp);
                     rc.Add(plog);
                 }
             }
