@@ -23,7 +23,7 @@ namespace Client
             textBlockCaption.Visibility = string.IsNullOrEmpty(caption) ? Visibility.Collapsed : Visibility.Visible;
             textBlockMessage.Text = message;
 
-            foreach (string text in buttons ?? new string[] { "OK" })
+            foreach (string text in buttons)
             {
                 Button button = new Button { Content = text, MinWidth = 80, Padding = new Thickness(8, 2, 8, 2), Margin = new Thickness(8, 0, 0, 0) };
                 button.IsDefault = text == defaultButton;
@@ -34,10 +34,6 @@ namespace Client
                     button.Loaded += (s, e) => ((Button)s).Focus();
                 }
             }
-
-            Activate();
-            Topmost = true;
-            Topmost = false;
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

@@ -14,13 +14,9 @@ namespace Client
             InitializeComponent();
         }
 
+        /// <summary>Endwert; wird auf dem Thread des Fensters gesetzt, bevor es angezeigt wird.</summary>
         public void setEnd(int max)
         {
-            if (!Dispatcher.CheckAccess())
-            {
-                Dispatcher.BeginInvoke(new Action(() => setEnd(max)));
-                return;
-            }
             progressBar.Maximum = Math.Max(max, 1);
         }
 

@@ -30,7 +30,6 @@ namespace Client
         private readonly Branding branding;
         private readonly bool ocrAvailable;
         private readonly Credential proxyCredential = new Credential { Target = "lorbeVel.Proxy" };
-        private bool passwordExpired;
 
         /// <summary>Eine lokale Einstellung wurde geändert (und gespeichert).</summary>
         public bool settingsChanged;
@@ -91,8 +90,8 @@ namespace Client
             }
 
             UserSetting expired = userInfo?.Settings?.FirstOrDefault(g => g.Name == "Password.Expired");
-            passwordExpired = expired != null && bool.TryParse(expired.Value, out bool isExpired) && isExpired;
-            if (passwordExpired)
+            passwortExpired = expired != null && bool.TryParse(expired.Value, out bool isExpired) && isExpired;
+            if (passwortExpired)
             {
                 panelPassword.Visibility = Visibility.Visible;
                 textBlockPasswordReset.Visibility = string.IsNullOrWhiteSpace(branding?.Prepaid?.PasswordResetUrl) ? Visibility.Collapsed : Visibility.Visible;
@@ -148,7 +147,7 @@ namespace Client
                 MessageBox.Show(message, "lorbeVel - Hinweis", MessageBoxButton.OK);
                 return;
             }
-            if (passwordExpired && !ChangePassword())
+            if (passwortExpired && !ChangePassword())
             {
                 return;
             }
@@ -234,15 +233,10 @@ namespace Client
                 saved.PersistanceType = PersistanceType.Enterprise;
                 saved.Save();
             }
-            passwordExpired = false;
+            passwortExpired = false;
             log.Info("Passwort für " + userInfo.Username + " geändert.");
             MessageBox.Show("Ihr neues Passwort wurde gespeichert.", "lorbeVel - Hinweis", MessageBoxButton.OK);
             return true;
-        }
-
-        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
-        {
-            passwortExpired = passwordExpired;
         }
     }
 }

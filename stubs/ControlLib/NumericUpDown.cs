@@ -1,6 +1,6 @@
 // Stands in for the numeric up/down control of ControlLib, the third-party WPF control library the client was
-// written against (no package of it exists). Same surface as the client uses: a whole-number Value kept between
-// Minimum and Maximum, and a ValueChanged event with (object, ControlLib.ValueChangedEventArgs).
+// written against (no package of it exists). Same surface as the client uses: a whole-number Value kept at or
+// above Minimum, and a ValueChanged event with (object, ControlLib.ValueChangedEventArgs).
 using System;
 using System.Globalization;
 using System.Windows;
@@ -10,16 +10,9 @@ using System.Windows.Input;
 
 namespace ControlLib
 {
+    /// <summary>The client's handler reads the control's Value, not these arguments.</summary>
     public class ValueChangedEventArgs : EventArgs
     {
-        public ValueChangedEventArgs(int oldValue, int newValue)
-        {
-            OldValue = oldValue;
-            NewValue = newValue;
-        }
-
-        public int OldValue { get; }
-        public int NewValue { get; }
     }
 
     public delegate void ValueChangedEventHandler(object sender, ValueChangedEventArgs e);
@@ -31,10 +24,7 @@ namespace ControlLib
             new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged, CoerceValue));
 
         public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register(nameof(Minimum), typeof(int), typeof(NumericUpDown),
-            new FrameworkPropertyMetadata(0, OnLimitChanged));
-
-        public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register(nameof(Maximum), typeof(int), typeof(NumericUpDown),
-            new FrameworkPropertyMetadata(int.MaxValue, OnLimitChanged));
+            new FrameworkPropertyMetadata(0, OnMinimumChanged));
 
         private readonly TextBox textBox = new TextBox { VerticalContentAlignment = VerticalAlignment.Center };
 
@@ -69,12 +59,6 @@ namespace ControlLib
             set => SetValue(MinimumProperty, value);
         }
 
-        public int Maximum
-        {
-            get => (int)GetValue(MaximumProperty);
-            set => SetValue(MaximumProperty, value);
-        }
-
         private RepeatButton StepButton(string text, int step)
         {
             var button = new RepeatButton { Content = text, FontSize = 7, Focusable = false };
@@ -85,7 +69,7 @@ namespace ControlLib
         private void Step(int step)
         {
             CommitText();
-            // long arithmetic: stepping past int.MaxValue must stop at Maximum, not wrap around
+            // long arithmetic: stepping past int.MaxValue must stop there, not wrap around
             Value = (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, (long)Value + step));
         }
 
@@ -116,16 +100,16 @@ namespace ControlLib
         private static object CoerceValue(DependencyObject d, object value)
         {
             var control = (NumericUpDown)d;
-            return Math.Max(control.Minimum, Math.Min(Math.Max(control.Minimum, control.Maximum), (int)value));
+            return Math.Max(control.Minimum, (int)value);
         }
 
-        private static void OnLimitChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) => d.CoerceValue(ValueProperty);
+        private static void OnMinimumChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) => d.CoerceValue(ValueProperty);
 
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var control = (NumericUpDown)d;
             control.ShowValue();
-            control.ValueChanged?.Invoke(control, new ValueChangedEventArgs((int)e.OldValue, (int)e.NewValue));
+            control.ValueChanged?.Invoke(control, new ValueChangedEventArgs());
         }
     }
 }

@@ -284,6 +284,7 @@ namespace Client.Helpers
         {
             return Edit(content, (doc, upright) =>
             {
+                RectangleF touched = Points(area), inside = Inflate(Points(limit), 0.5f);
                 using (var pig = UglyToad.PdfPig.PdfDocument.Open(upright))
                 {
                     for (int i = 0; i < (firstPageOnly ? Math.Min(1, doc.PageCount) : doc.PageCount); i++)
@@ -294,7 +295,7 @@ namespace Client.Helpers
                             .Concat(page.Paths.Select(p => p.GetBoundingRectangle()).Where(r => r.HasValue).Select(r => r.Value))
                             .Concat(page.GetImages().Select(im => im.Bounds))
                             .Select(r => new RectangleF((float)r.Left, (float)(height - r.Top), (float)r.Width, (float)r.Height))
-                            .Where(r => r.IntersectsWith(Points(area)) && Inflate(Points(limit), 0.5f).Contains(r))
+                            .Where(r => r.IntersectsWith(touched) && inside.Contains(r))
                             .ToList();
                         if (boxes.Count == 0) continue;
                         using (XGraphics gfx = XGraphics.FromPdfPage(doc.Pages[i], XGraphicsPdfPageOptions.Append))
@@ -309,7 +310,7 @@ namespace Client.Helpers
             });
         }
 
-        /// <summary>Writes text lines into areas, with the SDK's text objects (see Document.PasteText).</summary>
+        /// <summary>Writes text lines into areas, with the SDK's text objects, as Document.PasteText does on page 1.</summary>
         public static byte[] PasteTextPdfium(byte[] content, List<PasteText> pasteList)
         {
             try
@@ -321,17 +322,16 @@ namespace Client.Helpers
                     {
                         Patagames.Pdf.Net.PdfPage page = pdfDocument.Pages[paste.PageNumber - 1];
                         Patagames.Pdf.Net.PdfFont pdfFont = Patagames.Pdf.Net.PdfFont.CreateFont(pdfDocument, paste.FontName ?? "Arial");
-                        float pageHeight = pdfDocument.GetPageSizeByIndex(paste.PageNumber - 1).Height;
-                        float top = pageHeight - paste.Area.PointsTop;
-                        float bottom = pageHeight - paste.Area.PointsBottom;
+                        // PDF coordinates: bounds.Top is the area's lower edge, bounds.Bottom its upper edge
+                        RectangleF bounds = Client.Businesslogic.Document.AreaToRectangleF(pdfDocument, paste.PageNumber, paste.Area);
                         List<string> lines = paste.Lines ?? new List<string>();
                         for (int i = 0; i < lines.Count; i++)
                         {
                             float y = paste.FromBottom
-                                ? bottom + (paste.FontSize + paste.LineSpacing) * i
-                                : top - (paste.FontSize + paste.LineSpacing) * (i + 1);
+                                ? bounds.Top + (paste.FontSize + paste.LineSpacing) * i
+                                : bounds.Bottom - (paste.FontSize + paste.LineSpacing) * (i + 1);
                             string text = paste.FromBottom ? lines[lines.Count - i - 1] : lines[i];
-                            var textObject = Patagames.Pdf.Net.PdfTextObject.Create(text, paste.Area.PointsLeft, y, pdfFont, paste.FontSize);
+                            var textObject = Patagames.Pdf.Net.PdfTextObject.Create(text, bounds.Left, y, pdfFont, paste.FontSize);
                             textObject.FillColor = Patagames.Pdf.FS_COLOR.Black;
                             textObject.StrokeColor = Patagames.Pdf.FS_COLOR.Black;
                             page.PageObjects.Add(textObject);
