@@ -312,8 +312,16 @@ namespace Client
                 return Task.FromResult(0);
             return Task.Run(() =>
             {
-                string text = mailHelper.SendMail(null, to, subject, body) ? "Bericht an " + to + " gesendet."
-                    : "Bericht an " + to + " nicht gesendet: " + (mailHelper.GetLastException()?.Message ?? "kein Absender eingestellt.");
+                string text;
+                try
+                {
+                    text = mailHelper.SendMail(null, to, subject, body) ? "Bericht an " + to + " gesendet."
+                        : "Bericht an " + to + " nicht gesendet: " + (string.IsNullOrEmpty(mailHelper.GetFrom()) ? "kein Absender eingestellt." : mailHelper.GetLastException()?.Message);
+                }
+                catch (Exception ex)
+                {
+                    text = "Bericht an " + to + " nicht gesendet: " + ex.Message;
+                }
                 Dispatcher.BeginInvoke(new Action(() => AddLog(text)));
             });
         }

@@ -577,7 +577,8 @@ namespace Client
 						break;
 				}
 
-				if (showOutputWindow)
+				// Hot-folder sessions (folders ending in _hotfolder) run unattended: the hot folder mails its own report.
+				if (showOutputWindow && allPdfs.Exists(p => !p.SessionName.EndsWith("_hotfolder")))
 				{
 					OutputWindow outputWindow = new OutputWindow(windowProperties, currentUserInfo?.Email);
 					outputWindow.ShowDialog();
