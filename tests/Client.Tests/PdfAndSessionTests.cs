@@ -156,7 +156,8 @@ namespace Client.Tests
             Assert.Equal(first.FullPath, third.FullPath);
         }
 
-        // SessionVerarbeitung logs each PDF; GetSendeFiles and HotFolderWindow.CheckJobs read it back.
+        // SessionVerarbeitung logs each PDF with its reason (a refused sender line too); GetSendeFiles and
+        // HotFolderWindow.CheckJobs read it back.
         [Fact]
         public void StatusXml_WrittenAndReadBack()
         {
@@ -173,9 +174,12 @@ namespace Client.Tests
             Pdf failedPdf = Loaded(path, "Brief.000002.pdf", TestPdfs.Letter("Brief 2"));
             var failed = new Document(2, failedPdf, 1, 1);
             failed.AddCustomErrorMessage("Adresse unvollständig.");
+            Pdf senderlessPdf = Loaded(path, "Brief.000004.pdf", TestPdfs.Letter("Brief 4"));
+            var senderless = new Document(4, senderlessPdf, 1, 1);
+            senderless.ErrorMessages.Add(new Document.ErrorMessage(Document.ErrorSources.SenderValidation, "Das Dokument enthält keinen Absender."));
             string notLoaded = Path.Combine(path, "Brief.000003.pdf");
 
-            foreach (var (doc, pdf) in new[] { (sent, sentPdf), (failed, failedPdf) })
+            foreach (var (doc, pdf) in new[] { (sent, sentPdf), (failed, failedPdf), (senderless, senderlessPdf) })
             {
                 var entry = new PdfStatus(doc.Id - 1, pdf.Filename, session.Name);
                 entry.SetPdfLoadStatus(doc, pdf);
@@ -193,7 +197,7 @@ namespace Client.Tests
             Assert.InRange(read.LetzteAenderung, DateTime.Now.AddMinutes(-1), DateTime.Now);
             Assert.Equal(new[] { (0, sentPdf.Fullname, true, "Kein Fehler aufgetreten.", "ENS000001") },
                 read.GetSentFiles().Select(p => (p.Id, p.Fullname, p.Versandtstatus, p.Fehlermeldung, p.SessionId)));
-            Assert.Equal(new[] { (1, failedPdf.Fullname, false, "Adresse unvollständig."), (2, notLoaded, false, "Dokument konnte nicht erfolgreich geladen werden.") },
+            Assert.Equal(new[] { (1, failedPdf.Fullname, false, "Adresse unvollständig."), (3, senderlessPdf.Fullname, false, "Das Dokument enthält keinen Absender."), (2, notLoaded, false, "Dokument konnte nicht erfolgreich geladen werden.") },
                 read.GetNotSentFiles().Select(p => (p.Id, p.Fullname, p.Versandtstatus, p.Fehlermeldung)));
         }
 

@@ -55,7 +55,7 @@ namespace Client.Entities {
         Fullname = "Fehler";
       }
       // A sent document gets a fixed success message and returns before any errors are collected.
-      // Otherwise the messages from four error sources are joined with single spaces, which gives
+      // Otherwise the messages from five error sources are joined with single spaces, which gives
       // an empty string when there are none.
       if (doc.Flags.IsSent) {
         Fehlermeldung = "Erfolgreich versandt.";
@@ -65,6 +65,7 @@ namespace Client.Entities {
       List<string> fehler = new List<string>();
       fehler.AddRange(doc.GetErrorMessages(Document.ErrorSources.AddressParsing));
       fehler.AddRange(doc.GetErrorMessages(Document.ErrorSources.AdressValidation));
+      fehler.AddRange(doc.GetErrorMessages(Document.ErrorSources.SenderValidation));
       fehler.AddRange(doc.GetErrorMessages(Document.ErrorSources.PdfValidation));
       fehler.AddRange(doc.GetErrorMessages(Document.ErrorSources.Custom));
       Fehlermeldung = string.Join(" ", fehler.ToArray());

@@ -835,7 +835,7 @@ namespace Client.Entities
             var ParameterText = "";
             var ParameterTextLastStr = "";
             bool first = true;
-            var nStart = 0;
+            var nStart = 1;
             var nEnd = 0;
 
             for (var i = 1; i <= SourceDoc.Pages.Count; i++)
