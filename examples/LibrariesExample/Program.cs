@@ -1,4 +1,4 @@
-// Example for the three libraries: encrypts a file for a fresh key pair and decrypts it again,
+// Example for CalbeTor (003) and LorbeVelSharedLib (002): encrypts a file for a fresh key pair and decrypts it again,
 // prints its SHA-256, and checks a page size (in mm) against the A4 layout.
 // Usage: mono LibrariesExample.exe <file> [width-mm height-mm]
 using System;

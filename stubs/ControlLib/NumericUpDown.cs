@@ -1,6 +1,6 @@
 // Stands in for the numeric up/down control of ControlLib, the third-party WPF control library the client was
-// written against (no package of it exists). Same surface as the client uses: a whole-number Value kept at or
-// above Minimum, and a ValueChanged event with (object, ControlLib.ValueChangedEventArgs).
+// written against (no package of it exists). Same surface as the client uses: a whole-number Value and a
+// ValueChanged event with (object, ControlLib.ValueChangedEventArgs).
 using System;
 using System.Globalization;
 using System.Windows;
@@ -21,10 +21,7 @@ namespace ControlLib
     public class NumericUpDown : UserControl
     {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(nameof(Value), typeof(int), typeof(NumericUpDown),
-            new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged, CoerceValue));
-
-        public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register(nameof(Minimum), typeof(int), typeof(NumericUpDown),
-            new FrameworkPropertyMetadata(0, OnMinimumChanged));
+            new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged));
 
         private readonly TextBox textBox = new TextBox { VerticalContentAlignment = VerticalAlignment.Center };
 
@@ -51,12 +48,6 @@ namespace ControlLib
         {
             get => (int)GetValue(ValueProperty);
             set => SetValue(ValueProperty, value);
-        }
-
-        public int Minimum
-        {
-            get => (int)GetValue(MinimumProperty);
-            set => SetValue(MinimumProperty, value);
         }
 
         private RepeatButton StepButton(string text, int step)
@@ -96,14 +87,6 @@ namespace ControlLib
         }
 
         private void ShowValue() => textBox.Text = Value.ToString(CultureInfo.CurrentCulture);
-
-        private static object CoerceValue(DependencyObject d, object value)
-        {
-            var control = (NumericUpDown)d;
-            return Math.Max(control.Minimum, (int)value);
-        }
-
-        private static void OnMinimumChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) => d.CoerceValue(ValueProperty);
 
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

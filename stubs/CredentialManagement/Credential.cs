@@ -15,7 +15,6 @@ namespace CredentialManagement
 {
     public enum PersistanceType
     {
-        Session,
         LocalComputer,
         Enterprise
     }

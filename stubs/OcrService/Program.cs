@@ -3,7 +3,7 @@
  * URL), speaking the protocol of Client.Helpers.OcrHelper: POST an image (PNG, JPEG, TIFF, BMP or
  * GIF) as the request body, optional header X-Image-Dpi with its resolution; the answer is the
  * recognised text as text/plain in UTF-8 (status 500 with the error text when recognition fails).
- * GET answers with a short status line. Text is recognised by Debian's tesseract command
+ * Text is recognised by Debian's tesseract command
  * (packages tesseract-ocr, tesseract-ocr-deu, tesseract-ocr-eng).
  *
  *   mono OcrService.exe [prefix] [languages]     defaults: http://localhost:8089/ocr/ deu+eng
@@ -40,17 +40,10 @@ namespace OcrService
             string text;
             try
             {
-                if (context.Request.HttpMethod != "POST")
-                {
-                    text = "OCR service ready: POST an image, get its text.";
-                }
-                else
-                {
-                    int dpi;
-                    int.TryParse(context.Request.Headers["X-Image-Dpi"], out dpi);
-                    text = Recognise(context.Request.InputStream, dpi, languages, out bool ok);
-                    if (!ok) status = 500;
-                }
+                int dpi;
+                int.TryParse(context.Request.Headers["X-Image-Dpi"], out dpi);
+                text = Recognise(context.Request.InputStream, dpi, languages, out bool ok);
+                if (!ok) status = 500;
             }
             catch (Exception ex)
             {

@@ -23,17 +23,10 @@ namespace Patagames.Pdf
         public float Height => Math.Abs(top - bottom);
     }
 
-    /// <summary>Size in PDF points.</summary>
+    /// <summary>Size in PDF points; the client reads only the height.</summary>
     public struct FS_SIZEF
     {
-        public float Width;
         public float Height;
-
-        public FS_SIZEF(float width, float height)
-        {
-            Width = width;
-            Height = height;
-        }
     }
 
     /// <summary>ARGB colour.</summary>

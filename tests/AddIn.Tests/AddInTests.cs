@@ -164,8 +164,10 @@ namespace AddIn.Tests
         public void SendDialog_KeepsStartNotAboveEnd_AndSelectsAllExactlyForWholeRange()
         {
             string name = Unique("Serie");
+            bool opened = false;
             List<string> messages = Press(Load(MergeDocument(name, 5)), Merge, dialog =>
             {
+                opened = true;
                 NumericUpDown from = Find<NumericUpDown>(dialog, "numericUpDownFrom"), to = Find<NumericUpDown>(dialog, "numericUpDownTo");
                 RadioButton all = Find<RadioButton>(dialog, "radioButtonSendAll"), range = Find<RadioButton>(dialog, "radioButtonSendSelected");
                 Assert.Equal(new[] { 1m, 5m }, new[] { from.Value, to.Value });
@@ -182,6 +184,7 @@ namespace AddIn.Tests
                 Assert.True(all.Checked && !range.Checked);
                 Find<Button>(dialog, "buttonCancel").PerformClick();
             });
+            Assert.True(opened);
             Assert.Empty(messages);
             Assert.False(Directory.Exists(Path.Combine(Sessions, "ENS000001_" + name)));
         }

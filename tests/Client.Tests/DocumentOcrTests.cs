@@ -43,10 +43,10 @@ namespace Client.Tests
             {
                 try
                 {
-                    using (var client = new WebClient()) client.DownloadString(Url);
+                    using (var client = new TcpClient()) client.Connect(IPAddress.Loopback, port);
                     return;
                 }
-                catch (WebException)
+                catch (SocketException)
                 {
                     Thread.Sleep(100);
                 }
@@ -106,7 +106,7 @@ namespace Client.Tests
             }
         }
 
-        // J7 with OCR "always": a scanned letter has no text; its addresses come from the OCR service
+        // With OCR "always": a scanned letter has no text; its addresses come from the OCR service
         // (feature "OCR", setting URL, as MainWindow.GetOcr sets up the helper) and are parsed as usual.
         [Fact]
         public void ImageOnlyLetter_AddressesComeFromOcr()

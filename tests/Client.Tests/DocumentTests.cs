@@ -167,7 +167,7 @@ namespace Client.Tests
     [Collection("Document")]
     public class DocumentTests : DocumentTestBase
     {
-        // J7: the sender line and the address block come out of the output's areas, the address is parsed,
+        // The sender line and the address block come out of the output's areas, the address is parsed,
         // and the letter passes every check.
         [Fact]
         public void LoadLetter_ExtractsAndParsesAddress_AndValidates()
@@ -261,7 +261,7 @@ namespace Client.Tests
             Assert.True(epost.Flags.AddressIsValid);
         }
 
-        // J10 with J17/J18: what SendDocuments hands the server for a letter from a session folder.
+        // What SendDocuments hands the server for a letter from a session folder.
         [Fact]
         public void GetDocumentInfo_CarriesAddressPrintOptionsFileNameBzlAndPza()
         {
@@ -289,7 +289,7 @@ namespace Client.Tests
             Assert.Contains(Document.GetDocumentInfo(doc, "EPost API", true).DocumentOptions, o => o.Name == "PremiumAdress" && o.Value == "Basis");
         }
 
-        // J19: the request for the price, then the price by print options, net or gross; the optimized price
+        // The request for the price, then the price by print options, net or gross; the optimized price
         // only where it is lower.
         [Fact]
         public void PredictedPrice_NetOrGross_OptimizedOnlyWhenCheaper()
@@ -315,7 +315,7 @@ namespace Client.Tests
             Assert.Equal(1.45, doc.GetDocumentPredictedPrice(true, false));
         }
 
-        // J8: an attachment with content in the control-mark margin is invalid; DocumentsOptimizeAttachments
+        // An attachment with content in the control-mark margin is invalid; DocumentsOptimizeAttachments
         // (the "Automatische Anhangkorrektur" of LoadPdfFilesAsAttachments) scales it away from the margin.
         [Fact]
         public void Attachment_BreakingTheRules_IsFound_AndOptimizeAttachmentsRepairsIt()
@@ -342,7 +342,7 @@ namespace Client.Tests
             Assert.InRange(note.Left, 23, 25); // 3 mm * 0.9 + 21 mm (scaled to 90 %, aligned right)
         }
 
-        // J16: a letter printed 5 mm too far left and 7 mm too high is moved on page 1 only; the addresses are
+        // A letter printed 5 mm too far left and 7 mm too high is moved on page 1 only; the addresses are
         // then read from the moved place and the letter is valid.
         [Fact]
         public void ProcessSteps_MoveContent_FirstPage()
@@ -367,7 +367,7 @@ namespace Client.Tests
             Assert.Equal("modifiziert", doc.StatusText);
         }
 
-        // J15: the letterhead, checked as LoadAndCheckOverlay does, goes under page 1, every page, or in duplex every front page.
+        // The letterhead, checked as LoadAndCheckOverlay does, goes under page 1, every page, or in duplex every front page.
         [Theory]
         [InlineData(false, false, new[] { 1 })]
         [InlineData(true, false, new[] { 1, 2, 3 })]
@@ -411,7 +411,7 @@ namespace Client.Tests
             Assert.Contains(TestPdfs.Words(pdf, page), w => w.Text == word && Math.Abs(w.Left - left) < 0.5 && Math.Abs(w.Bottom - baseline) < 0.5);
         }
 
-        // J14: a letter for a window on the right has nothing in the output's address areas; a saved preset
+        // A letter for a window on the right has nothing in the output's address areas; a saved preset
         // reads the addresses where they are and prints them on a cover sheet (sender 7 pt on the bottom of
         // 45-50.5 mm, recipient 9 pt from 68 mm, 23 mm from the left).
         [Fact]
@@ -446,7 +446,7 @@ namespace Client.Tests
             Assert.Equal("modifiziert", doc.StatusText);
         }
 
-        // J14 automatic correction: the address block in the franking zone is painted over, with the target
+        // Automatic address correction: the address block in the franking zone is painted over, with the target
         // area (MaskRestrictedArea), and printed again where it belongs; the letter is then valid.
         [Fact]
         public void ProcessSteps_AddressAdjustment_MasksAndPrintsAgain()

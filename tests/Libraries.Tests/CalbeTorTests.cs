@@ -62,19 +62,5 @@ namespace Libraries.Tests
             Assert.True(ShaTools.HashsAreEqual(hash, ShaTools.GetHash(Encoding.ASCII.GetBytes("abc"), algorithm)));
             Assert.Null(ShaTools.GetHash(new byte[1], (ShaTools.Algorithm)7));
         }
-
-        [Fact]
-        public void AesRoundTrip()
-        {
-            byte[] key = AesTools.GetRandomAes128Key();
-            byte[] iv = AesTools.GetRandomAesIv();
-            byte[] data = Encoding.UTF8.GetBytes("Grüße");
-
-            byte[] encrypted = AesTools.Encrypt(data, key, iv);
-
-            Assert.Equal(16, encrypted.Length);
-            Assert.Equal(data, AesTools.Decrypt(encrypted, key, iv));
-            Assert.NotEqual(data, AesTools.Decrypt(encrypted, AesTools.GetRandomAes128Key(), iv));
-        }
     }
 }

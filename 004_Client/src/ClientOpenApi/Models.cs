@@ -1,8 +1,6 @@
 /*
  * The data the lorbeVel server's REST API exchanges as JSON (see OpenApiService). Collections are
- * ICollection<T>, which Newtonsoft fills with List<T>. No type here may share a name with a type
- * the client's files use from another namespace (Document, Attachment, Pdf, ...), or every file
- * that imports ClientOpenApi stops compiling.
+ * ICollection<T>, which Newtonsoft fills with List<T>.
  */
 using System;
 using System.Collections.Generic;
