@@ -169,6 +169,10 @@ namespace WordAddIn_eN_xml
                     // deleted; after a successful start the PDF is left in place for the client.
                     ClientStartError(filename);
                 }
+                finally
+                {
+                    clientProcess.Dispose();
+                }
             }
         }
 
@@ -257,6 +261,10 @@ namespace WordAddIn_eN_xml
                 catch
                 {
                     ClientStartError(filename);
+                }
+                finally
+                {
+                    clientProcess.Dispose();
                 }
 
                 // Restores the user's field-code view right after the launch, because
@@ -426,14 +434,16 @@ namespace WordAddIn_eN_xml
                 try
                 {
                     // Subtracting ActiveRecord from itself leaves FirstRecord, e.g. FirstRecord 3
-                    // makes record 3 active; if Word rejects the number, 0 is returned and the
-                    // caller reports that no documents were found.
+                    // makes record 3 active; if Word rejects the number, the view and the record
+                    // are restored, 0 is returned and the caller reports that no documents were found.
                     doc.MailMerge.DataSource.ActiveRecord = (Word.WdMailMergeActiveRecord)((int)doc.MailMerge.DataSource.ActiveRecord -
                                                                                                 (int)doc.MailMerge.DataSource.ActiveRecord +
                                                                                                 doc.MailMerge.DataSource.FirstRecord);
                 }
                 catch (Exception)
                 {
+                    doc.MailMerge.ViewMailMergeFieldCodes = viewMailMergeFieldCodes;
+                    doc.MailMerge.DataSource.ActiveRecord = (Word.WdMailMergeActiveRecord)activeRecord;
                     return 0;
                 }
             }
@@ -565,6 +575,10 @@ namespace WordAddIn_eN_xml
             catch
             {
                 return false;
+            }
+            finally
+            {
+                clientProcess.Dispose();
             }
 
             return true;

@@ -85,9 +85,10 @@ namespace WordAddIn_eN_xml
 
             // Setting the values fires the ValueChanged handlers, which derive the radio choice
             // from the range again, e.g. with 12 records, from 1 and to raised from 1 to 12, "all"
-            // ends up selected even if sendAll was false.
-            numericUpDownFrom.Value = from;
-            numericUpDownTo.Value = to;
+            // ends up selected even if sendAll was false. A range remembered from a document with
+            // more records is cut to this document's count.
+            numericUpDownFrom.Value = Math.Min(from, lettersCount);
+            numericUpDownTo.Value = Math.Min(to, lettersCount);
             
         }
 

@@ -165,7 +165,11 @@ namespace AddIn.Tests
         {
             string name = Unique("Serie");
             bool opened = false;
-            List<string> messages = Press(Load(MergeDocument(name, 5)), Merge, dialog =>
+            ThisAddIn addIn = new ThisAddIn();
+            Word.Application word = new Word.Application { ActiveDocument = MergeDocument(name, 5) };
+            addIn.Start(word);
+            RibbonHost ribbon = new RibbonHost(addIn.RequestRibbon());
+            List<string> messages = Press(ribbon, Merge, dialog =>
             {
                 opened = true;
                 NumericUpDown from = Find<NumericUpDown>(dialog, "numericUpDownFrom"), to = Find<NumericUpDown>(dialog, "numericUpDownTo");
@@ -187,6 +191,17 @@ namespace AddIn.Tests
             Assert.True(opened);
             Assert.Empty(messages);
             Assert.False(Directory.Exists(Path.Combine(Sessions, "ENS000001_" + name)));
+
+            // The range remembered from five records is cut to a document with three.
+            word.ActiveDocument = MergeDocument(name, 3);
+            opened = false;
+            Press(ribbon, Merge, dialog =>
+            {
+                opened = true;
+                Assert.Equal(new[] { 1m, 3m }, new[] { Find<NumericUpDown>(dialog, "numericUpDownFrom").Value, Find<NumericUpDown>(dialog, "numericUpDownTo").Value });
+                Find<Button>(dialog, "buttonCancel").PerformClick();
+            });
+            Assert.True(opened);
         }
 
         static string Unique(string name) => name + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
