@@ -307,17 +307,17 @@ namespace Client
             {
                 error = true;
             }
-            if (encrypted.Key == null)
+            if (encrypted?.Key == null)
             {
                 error = true;
             }
-            if (encrypted.Data == null)
+            if (encrypted?.Data == null)
             {
                 error = true;
             }
 
-            result.Parameters = encrypted.Key;
-            documentInfo.PdfContent = encrypted.Data;
+            result.Parameters = encrypted?.Key;
+            documentInfo.PdfContent = encrypted?.Data;
 
             if (error)
             {

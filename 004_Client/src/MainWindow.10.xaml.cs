@@ -138,7 +138,7 @@ namespace Client
             // The value is read before the selection is handled. AddressAdjustmentCheckProcessing
             // sets applyOnSelect to false while it changes the selection in code, so a selection
             // made that way never raises the apply click below.
-            bool fastProcessing = this.addressAdjustment.applyOnSelect;
+            bool fastProcessing = this.addressAdjustment?.applyOnSelect ?? false;
             // A cleared selection returns before addressAdjustmentSelected is overwritten, so the
             // field keeps the last real selection.
             if (this.comboBoxListSettingsAddressAdjustment.SelectedItem == null) { return; }
@@ -546,6 +546,7 @@ namespace Client
             // cannot be optimized.
             if (this.currentDocument.OptimizeAddressPossible() == false)
             {
+                this.addressAdjustmentSelected = addressAdjustmentSelectedSave;
                 return false;
             }
             // The choice between current and all documents is asked only when more than one

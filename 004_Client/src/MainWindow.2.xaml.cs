@@ -294,9 +294,9 @@ namespace Client
 							log.Error("Fehler beim Senden der Pdf-Files.", e);
 							pdfStatus.SetPdfUnloadStatus(session.Para.PdfToLoadFullname, e.Message);
 						}
-						catch
+						catch (Exception e)
 						{
-							// Do nothing.
+							log.Error("Fehler beim Laden der Pdf-Datei " + filename + ".", e);
 						}
 
 						if (documents.Count > 0)

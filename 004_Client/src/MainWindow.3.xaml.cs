@@ -537,8 +537,9 @@ namespace Client
 					this.buttonDocumentRemove.IsEnabled = true;
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
+				this.log.Error("Dokument konnte nicht angezeigt werden: " + ex.Message);
 			}
 		}
 
@@ -623,8 +624,9 @@ namespace Client
 					this.buttonAttachmentRemove.IsEnabled = true;
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
+				this.log.Error("Anhang konnte nicht angezeigt werden: " + ex.Message);
 			}
 		}
 
@@ -808,13 +810,13 @@ namespace Client
 					{
 						num++;
 						string path = System.IO.Path.Combine(newSessionArguments.FullPath, num.ToString("000000") + "_" + current.PdfFilename);
-						Patagames.Pdf.Net.PdfDocument pdfDocument = Patagames.Pdf.Net.PdfDocument.Load(current.GetPdfContent(Document.ContentLevel.Final), null, null);
+						using Patagames.Pdf.Net.PdfDocument pdfDocument = Patagames.Pdf.Net.PdfDocument.Load(current.GetPdfContent(Document.ContentLevel.Final), null, null);
 						if (current.Attachments.Count > 0)
 						{
 							this.log.Info(string.Format("Dokument {0}: Füge Anhäng an.", current.Id));
 							foreach (Attachment current2 in current.Attachments)
 							{
-								Patagames.Pdf.Net.PdfDocument pdfDocument2 = Patagames.Pdf.Net.PdfDocument.Load(current2.PdfContent, null, null);
+								using Patagames.Pdf.Net.PdfDocument pdfDocument2 = Patagames.Pdf.Net.PdfDocument.Load(current2.PdfContent, null, null);
 								if (pdfDocument.Pages.Count > 0 && Arguments.Duplex && pdfDocument.Pages.Count % 2 != 0)
 								{
 									pdfDocument.Pages.InsertPageAt(pdfDocument.Pages.Count, pdfDocument.Pages[0].Width, pdfDocument.Pages[0].Height);

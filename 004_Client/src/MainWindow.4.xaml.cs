@@ -138,11 +138,11 @@ namespace Client
                     {
                         try
                         {
-                            Patagames.Pdf.Net.PdfDocument pdf = Patagames.Pdf.Net.PdfDocument.Load(doc.GetPdfContent(Document.ContentLevel.Final));
+                            using Patagames.Pdf.Net.PdfDocument pdf = Patagames.Pdf.Net.PdfDocument.Load(doc.GetPdfContent(Document.ContentLevel.Final));
                             this.log.Info($"Dokument {doc.Id}: Füge Anhäng an.");
                             foreach (Attachment attachment in doc.Attachments)
                             {
-                                Patagames.Pdf.Net.PdfDocument anhangPdf = Patagames.Pdf.Net.PdfDocument.Load(attachment.PdfContent);
+                                using Patagames.Pdf.Net.PdfDocument anhangPdf = Patagames.Pdf.Net.PdfDocument.Load(attachment.PdfContent);
                                 if (pdf.Pages.Count > 0 && this.Arguments.Duplex && pdf.Pages.Count % 2 != 0)
                                 {
                                     // Das letzte Blatt des Briefes ist nicht die letzte Seite, demzufolge muss eine Leerseite in der Mitte eingefügt werden.
@@ -159,6 +159,8 @@ namespace Client
                         {
                             this.log.Error($"Dokument {doc.Id}: Anhang konnte nicht angefügt werden.");
                             doc.AddCustomErrorMessage("Fehler beim Zusammenfügen von Dokument und Anhang.");
+                            SaveDocumentAfterSend(doc, 0);
+                            continue;
                         }
                         finally
                         {
@@ -187,16 +189,16 @@ namespace Client
                         {
                             encryptionHardError = true;
                         }
-                        if (encrypted.Key == null)
+                        if (encrypted?.Key == null)
                         {
                             encryptionHardError = true;
                         }
-                        if (encrypted.Data == null)
+                        if (encrypted?.Data == null)
                         {
                             encryptionHardError = true;
                         }
-                        documentEncryptionInfo.Parameters = encrypted.Key;
-                        documentInfo.PdfContent = encrypted.Data;
+                        documentEncryptionInfo.Parameters = encrypted?.Key;
+                        documentInfo.PdfContent = encrypted?.Data;
 
                         if (encryptionHardError)
                         {

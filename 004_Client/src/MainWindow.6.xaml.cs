@@ -482,7 +482,8 @@ namespace Client
         private string BrandingDownloadLogo(string url)
         {
             if (string.IsNullOrWhiteSpace(url)) { return(null); }
-            string filename = url.Split('/').Last();
+            string filename = Path.GetFileName(url.Split('/', '\\').Last());
+            if (filename.Trim('.').Length == 0) { return(null); }
             string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "lorbeVel", filename);
             try {
                 if (System.IO.File.Exists(path)) { System.IO.File.Delete(path); }

@@ -156,7 +156,7 @@ namespace Client
                     {
                         xmlLogo.AppendChild(xmlFile.CreateElement("Filename")).InnerText = branding.Logo.Filename;
 
-                        if (branding.Logo.Background && (branding.Logo.BackgroundColor != brandingDefault.Logo.BackgroundColor))
+                        if (branding.Logo.Background)
                         {
                             xmlLogo.AppendChild(xmlFile.CreateElement("BackgroundColor")).InnerText = branding.Logo.BackgroundColor.ToString();
                         }

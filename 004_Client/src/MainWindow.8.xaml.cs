@@ -496,8 +496,9 @@ namespace Client
                             }
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        this.log.Error("Datei " + filename + " konnte nicht als Dokument geöffnet werden: " + ex.Message);
                     }
 
                     if (this.Arguments.Modus == Entities.Argument.Workflow.Validate)
@@ -601,8 +602,9 @@ namespace Client
                             }
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        this.log.Error("Datei " + filename + " konnte nicht als Anhang geöffnet werden: " + ex.Message);
                     }
                 }
             }

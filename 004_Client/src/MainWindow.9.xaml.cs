@@ -695,7 +695,7 @@ namespace Client
                         grdPdfSeparatorOptionfesteSeitenzahl.Visibility = Visibility.Hidden;
                         grdPdfSeparatorOptionRechteck.Visibility = Visibility.Visible;
                         grdPdfSeparatorOptionSchluesselwort.Visibility = Visibility.Visible;
-                        _separatorAreaHelper.SeparatorPrepareAreaManagement();
+                        _separatorAreaHelper?.SeparatorPrepareAreaManagement();
                         break;
                     default:
 
@@ -937,7 +937,7 @@ namespace Client
             {
                 ButtonAnzeigeSettings.Content = "Details ausblenden";
                 ButtonAnzeigeSettings.Background = System.Windows.Media.Brushes.LightGray;
-                ButtonAnzeigeSettings.Opacity = 50;
+                ButtonAnzeigeSettings.Opacity = 0.5;
                 SeparationAnzeigen = true;
 
                 grdPdfSeparatorDefintionEinstellungen.Visibility = Visibility.Visible;

@@ -188,15 +188,13 @@ namespace Client
         private bool GetXmlValueBool(XmlNode currentNode, string targetXPath, bool defaultValue = false)
         {
             Boolean result;
-            Boolean.TryParse(GetXmlValue(currentNode, targetXPath), out result);
-            return result;
+            return Boolean.TryParse(GetXmlValue(currentNode, targetXPath), out result) ? result : defaultValue;
         }
 
         private int GetXmlValueInt(XmlNode currentNode, string targetXPath, int defaultValue = 0)
         {
             int result;
-            int.TryParse(GetXmlValue(currentNode, targetXPath), out result);
-            return result;
+            return int.TryParse(GetXmlValue(currentNode, targetXPath), out result) ? result : defaultValue;
         }
 
         private Color GetXmlValueColor(XmlNode currentNode, string targetXPath, Color defaultValue)

@@ -58,6 +58,11 @@ namespace Client
         private int copyCounter;
 
         /// <summary>
+        /// Anzahl der Dateien, die nicht kopiert werden konnten
+        /// </summary>
+        private int copyErrors;
+
+        /// <summary>
         /// Dateien die kopiert werden
         /// </summary>
         private PdfStatus[] copyFiles;
@@ -186,6 +191,7 @@ namespace Client
                 this.copyTargetFolder = dialog.SelectedPath;
                 this.copyMode         = "sent";
                 this.copyCounter      = 0;
+                this.copyErrors       = 0;
                 this.copyFiles        = SessionPdfsSent.ToArray();
                 
 
@@ -214,6 +220,7 @@ namespace Client
                 this.copyTargetFolder = dialog.SelectedPath;
                 this.copyMode = "notsent";
                 this.copyCounter = 0;
+                this.copyErrors = 0;
                 this.copyFiles = SessionPdfsNotSent.ToArray();
 
 
@@ -235,13 +242,14 @@ namespace Client
                     if (this.copyCounter >= this.copyFiles.Count())
                     {
                         // Fertig, Status Label ändern
+                        string done = this.copyErrors == 0 ? "Exportiert." : String.Format("{0} von {1} PDF nicht exportiert.", this.copyErrors, this.copyFiles.Count());
                         switch(this.copyMode)
                         {
                             case "sent":
-                                labelExportSent.Content = "Exportiert.";
+                                labelExportSent.Content = done;
                                 break;
                             case "notsent":
-                                labelExportNotSent.Content = "Exportiert.";
+                                labelExportNotSent.Content = done;
                                 break;
                         }
 
@@ -268,6 +276,7 @@ namespace Client
                         }
                         catch
                         {
+                            this.copyErrors++;
                         }
 
                         this.copyCounter++;

@@ -187,6 +187,12 @@ namespace Client.Tests
             Assert.Empty(doc.ErrorMessages);
             Assert.True(doc.Flags.IsValid);
             Assert.Equal("versandfertig", doc.StatusText);
+
+            // A postcode-and-city line alone is no address.
+            Document shortAddress = Open("Kurz.pdf", TestPdfs.Pages(Letter(address: "51147 Köln")));
+            shortAddress.ExtractAddress();
+            Assert.Equal(new[] { "Die Adresse ist unvollständig." }, shortAddress.GetErrorMessages(Document.ErrorSources.AddressParsing));
+            Assert.False(shortAddress.Flags.IsValid);
         }
 
         // An address block set too high runs into the franking zone: page 1 breaks the rule, the zone is
@@ -367,7 +373,8 @@ namespace Client.Tests
             Assert.Equal("modifiziert", doc.StatusText);
         }
 
-        // The letterhead, checked as LoadAndCheckOverlay does, goes under page 1, every page, or in duplex every front page.
+        // The letterhead, checked as LoadAndCheckOverlay does, goes under page 1, every page, or in duplex every
+        // front page, also after a move step that changes nothing.
         [Theory]
         [InlineData(false, false, new[] { 1 })]
         [InlineData(true, false, new[] { 1, 2, 3 })]
@@ -379,6 +386,7 @@ namespace Client.Tests
             check.ValidatePdf(true);
             Assert.True(check.Flags.PdfIsValid);
             Document doc = Open("Brief.pdf", TestPdfs.Pages(Letter(), new[] { new Text("Seite 2") }, new[] { new Text("Seite 3") }), duplex: duplex);
+            doc.AddOrUpdateProcessStep(Document.ProcessStepId.MoveContent, new Document.MoveContentParameters { Pages = new List<int> { 1 } });
             doc.AddOrUpdateProcessStep(Document.ProcessStepId.Overlay, new Document.OverlayParameters { OverlayContent = letterhead, AllPages = allPages });
 
             Process(doc);

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Client.Businesslogic;
 using Client.Entities;
+using Client.Extensions;
 using Xunit;
 
 namespace Client.Tests
@@ -214,6 +215,14 @@ namespace Client.Tests
 
             File.WriteAllText(missing.FullFilename, "<status><sent><pdffile><id>1</id></pdffile></sent><notsent/></status>");
             Assert.Equal(new[] { "Fehler" }, new StatusXml(path, "Brief").GetAllFiles().Select(p => p.FileName));
+        }
+
+        // The global timer logs the workflow by its description; a value without a field of its own is written as its number.
+        [Fact]
+        public void WorkflowDescription_OrItsNumber()
+        {
+            Assert.Equal("Hotfolder Workflow", EnumExtensions<Argument.Workflow>.GetDescription(Argument.Workflow.HotFolder));
+            Assert.Equal("7", EnumExtensions<Argument.Workflow>.GetDescription((Argument.Workflow)7));
         }
 
         // A session folder, with parameter.txt unless lines is null.

@@ -1725,7 +1725,7 @@ namespace Client.Businesslogic
                     addressPostal = this._ContentAreas.Find(a => a.Name == "Adresse" && a.Type == ContentAreaType.Extract);
                 }
 
-                PdfDocument pdf = PdfDocument.Load(this.PdfContent[this.Options.ExtractAddressContentLevel]);
+                using PdfDocument pdf = PdfDocument.Load(this.PdfContent[this.Options.ExtractAddressContentLevel]);
                 if (pdf.Pages.Count > 0)
                 {
                     Dictionary<string, string> ocrContents = new Dictionary<string, string>(); //IMPORTANT: senderKey = "sender", recipientKey = "recipient"
@@ -1871,7 +1871,7 @@ namespace Client.Businesslogic
                 return true;
             }
 
-            words = GetWords(this.AddressLines, 3);
+            words = GetWords((this.PostalSender ?? "").Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries), 3);
             if (CheckWordsOk(words) < 0.75)
             {
                 return true;
@@ -2227,6 +2227,7 @@ namespace Client.Businesslogic
                 errorsValidPlex++;
             }
 
+            foreach (Bitmap image in pageImageCache.Values) { image.Dispose(); }
             pdfDocument.Dispose();
 
             foreach (Entities.Attachment attachment in this.Attachments)
@@ -2278,6 +2279,7 @@ namespace Client.Businesslogic
                         }
                     }
                 }
+                foreach (Bitmap image in pageImageCache.Values) { image.Dispose(); }
                 pdfDocument.Dispose();
 
                 if (errorsBefore < errors)
@@ -2677,7 +2679,8 @@ namespace Client.Businesslogic
             {
                 foreach (string s in salutations.OrderByDescending(s => s.Length))
                 {
-                    if (AddressLines[i].Trim().IndexOf(s) == 0)
+                    string line = AddressLines[i].Trim();
+                    if ((line.IndexOf(s) == 0) && (s.EndsWith(".") || (line.Length == s.Length) || char.IsWhiteSpace(line[s.Length])))
                     {
                         return i;
                     }
@@ -2699,7 +2702,7 @@ namespace Client.Businesslogic
 
             foreach (string s in salutations.OrderByDescending(s => s.Length))
             {
-                if (lt.IndexOf(s) == 0)
+                if ((lt.IndexOf(s) == 0) && (s.EndsWith(".") || (lt.Length == s.Length) || char.IsWhiteSpace(lt[s.Length])))
                 {
                     return lt.Substring(s.Length, lt.Length - s.Length).Trim();
                 }
@@ -2725,7 +2728,7 @@ namespace Client.Businesslogic
 
             foreach (string s in salutations.OrderByDescending(s => s.Length))
             {
-                if (lt.IndexOf(s) == 0)
+                if ((lt.IndexOf(s) == 0) && (s.EndsWith(".") || (lt.Length == s.Length) || char.IsWhiteSpace(lt[s.Length])))
                 {
                     return s;
                 }
@@ -2942,6 +2945,14 @@ namespace Client.Businesslogic
                     this.AddContentAreaToHighlight(this._ContentAreas.Find(a => a.Name == "Adresse"), ContentAreaType.HighlightDocument, 0, HighlightColorWarning);
                     return;
                 }
+            }
+
+            if (lastAdressLine - countryNameOffset < 1)
+            {
+                this.log.Debug(String.Format("{0}: ParseAddress: Adresse enthält keine Zeile vor der PLZ-Ort Zeile.", this.Id));
+                this.ErrorMessages.Add(new ErrorMessage(ErrorSources.AddressParsing, "Die Adresse ist unvollständig."));
+                this.AddContentAreaToHighlight(this._ContentAreas.Find(a => a.Name == "Adresse"), ContentAreaType.HighlightDocument, 0, HighlightColorWarning);
+                return;
             }
 
             this.ExtractZipCodeCity(this.AddressLines[lastAdressLine - countryNameOffset]);
@@ -3541,7 +3552,7 @@ namespace Client.Businesslogic
                 return Document.ProcessStepResult.OkNoChanges;
             }
 
-            return DoProcessStep(document, first.Id, new ProcessStepOptions(false, null), out resultContent);
+            return DoProcessStep(document, first.Id, new ProcessStepOptions(true, null), out resultContent);
         } //public static Document.ProcessStepResult DoAllProcessSteps(Document document, out byte[] resultContent)
 
         public static Document.ProcessStepResult DoProcessStep(Document document, ProcessStepId processStepId, ProcessStepOptions options, out byte[] resultContent)

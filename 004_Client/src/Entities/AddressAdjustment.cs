@@ -542,6 +542,9 @@ namespace Client.Entities
             if (MessageBoxResult.Yes == MessageBox.Show("Wollen Sie die gespeicherten Werte von: \"" + name + "\" wirklich löschen?", "Achtung!", MessageBoxButton.YesNo, MessageBoxImage.Exclamation)) {
                 // Delete setting to delete in list
                 Settings setting = currentSettings.Where(s => s.Name.Trim().ToLower() == name.Trim().ToLower()).FirstOrDefault();
+                if (setting == null) {
+                    return returnValue;
+                }
                 currentSettings.Remove(setting);
                 comboBoxListSettings.ItemsSource = currentSettings.Select(s => s.Name);
                 comboBoxListSettings.SelectedItem = PresetCreateNew;

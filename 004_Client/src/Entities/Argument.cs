@@ -133,7 +133,7 @@ namespace Client.Entities
                     log.Debug("PdfToLoad:" + PdfToLoadFullname + " - tempPath:" + tempPath);
                     if (PdfToLoadFullname != null && PdfToLoadFullname.StartsWith(tempPath, StringComparison.OrdinalIgnoreCase))
                     {
-                        PsFilename = PdfToLoadFullname.Replace(".pdf", ".ps");
+                        PsFilename = System.IO.Path.ChangeExtension(PdfToLoadFullname, ".ps");
                         removeTempPdfs = true;
                         log.Debug("PsToLoad:" + PsFilename);
                     }

@@ -103,6 +103,7 @@ namespace Client.Entities {
       // Processing always restarts from Content, so repeated calls do not stack rotations or
       // scaling on an earlier result.
       ContentProcessed = Content;
+      IsScaled = false;
       if (ContentProcessed == null) return;
       if (rotatePages) {
         try {

@@ -183,7 +183,14 @@ namespace Client.Entities
             {
                 CheckedSaveSet = new List<Settings>();
 
-                var tmp = JsonConvert.DeserializeObject<List<Settings>>(Properties.Settings.Default.SeparatorSettings);
+                List<Settings> tmp = null;
+                try
+                {
+                    tmp = JsonConvert.DeserializeObject<List<Settings>>(Properties.Settings.Default.SeparatorSettings);
+                }
+                catch (JsonException)
+                {
+                }
 
                 if (tmp == null)
                 {
@@ -757,6 +764,10 @@ namespace Client.Entities
             catch
             {
             }
+            if (SourceDoc != Doc)
+            {
+                SourceDoc.Dispose();
+            }
             return listDoc;
         }
 
@@ -939,7 +950,7 @@ namespace Client.Entities
             try
             {
                 //Neues PDF erzeugen
-                PdfDocument doc = PdfDocument.CreateNew();
+                using PdfDocument doc = PdfDocument.CreateNew();
                 using (MemoryStream stream = new MemoryStream())
                 {
                     doc.Pages.ImportPages(SourceDoc, fileName, 0);
@@ -974,8 +985,10 @@ namespace Client.Entities
                     pB.loadprogressbar(nE);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                d.Flags.SetIsNotValid();
+                d.AddCustomErrorMessage("Fehler beim Erstellen des Briefes: " + ex.Message);
             }
             return d;
         }

@@ -85,7 +85,7 @@ namespace Client.Entities
                 // Timestamps are written as DateTime.Now text in the current culture, which
                 // GetStatus and GetFiles later parse with TryParse in the same culture.
                 Doc.LoadXml("<status>" +
-                                "<current> " + Status.neuVerarbeiten.ToString("f") + "</current>" +
+                                "<current>" + Status.neuVerarbeiten.ToString("f") + "</current>" +
                                 "<paraUser> </paraUser>" +
                                 "<usedUser> </usedUser>" +
                                 "<timestamp>" +
@@ -136,6 +136,9 @@ namespace Client.Entities
                     // as it was and only logs an error.
                     switch (root.SelectSingleNode("//current").InnerText)
                     {
+                        case "neuVerarbeiten":
+                            Current = Status.neuVerarbeiten;
+                            break;
                         case "inArbeit":
                             Current = Status.inArbeit;
                             break;

@@ -18,8 +18,8 @@ namespace Client.Extensions
         /// </returns>
         public static string GetDescription(T enumValue)
         {
-            var attributes = enumValue.GetType().GetField(enumValue.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false) as DescriptionAttribute[];
-            if (attributes.Length > 0)
+            var attributes = enumValue.GetType().GetField(enumValue.ToString())?.GetCustomAttributes(typeof(DescriptionAttribute), false) as DescriptionAttribute[];
+            if (attributes?.Length > 0)
                 return attributes[0].Description;
             else
                 return enumValue.ToString();

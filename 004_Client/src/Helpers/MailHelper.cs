@@ -216,27 +216,28 @@ namespace Client.Helpers
                 return false;
             }
 
-            var message = new MailMessage(from, to);
-
-            var smtp = new SmtpClient();
-            smtp.Host = ServerConfig.Host;
-            smtp.Port = ServerConfig.Port;
-            smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
-            smtp.EnableSsl = ServerConfig.Ssl;
-
-            smtp.UseDefaultCredentials = false;
-            if (!string.IsNullOrEmpty(ServerConfig.Username))
-            {
-                smtp.Credentials = new NetworkCredential(ServerConfig.Username, ServerConfig.Password);
-            }
-
-            message.Subject = subject;
-            message.Body = body;
-
             try
             {
-                smtp.Send(message);
-                return true;
+                using (var message = new MailMessage(from, to))
+                using (var smtp = new SmtpClient())
+                {
+                    smtp.Host = ServerConfig.Host;
+                    smtp.Port = ServerConfig.Port;
+                    smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
+                    smtp.EnableSsl = ServerConfig.Ssl;
+
+                    smtp.UseDefaultCredentials = false;
+                    if (!string.IsNullOrEmpty(ServerConfig.Username))
+                    {
+                        smtp.Credentials = new NetworkCredential(ServerConfig.Username, ServerConfig.Password);
+                    }
+
+                    message.Subject = subject;
+                    message.Body = body;
+
+                    smtp.Send(message);
+                    return true;
+                }
             }
             catch (Exception e)
             {

@@ -246,7 +246,7 @@ namespace Client.Helpers.AddressAdjustmentArea
         private void RightEdge(AddressAdjustmentDataContext addressAreaContext, float xOffset)
         {
             float xOffsetMM = ConvertionHelper.ConvertToMM(xOffset);
-            if (senderWidth + xOffsetMM >0)
+            if ((AddressAdjustmentType == AddressAdjustment.Type.Recipient ? recipientWidth : senderWidth) + xOffsetMM > 0)
             {
                 if (AddressAdjustmentType == AddressAdjustment.Type.Sender && senderWidth + xOffsetMM + addressAreaContext.SenderLeftPosition < pageWidth)
                 {
@@ -547,7 +547,10 @@ namespace Client.Helpers.AddressAdjustmentArea
                 }
                 MainWindow.currentDocument = CurrentDocument;
             }
-            catch { }
+            catch (Exception ex)
+            {
+                log4net.LogManager.GetLogger(typeof(AddressAdjustmentHelper)).Error("Adressbereich konnte nicht übernommen werden: " + ex.Message);
+            }
         }
         #endregion
     }
