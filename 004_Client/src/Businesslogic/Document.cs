@@ -2679,8 +2679,7 @@ namespace Client.Businesslogic
             {
                 foreach (string s in salutations.OrderByDescending(s => s.Length))
                 {
-                    string line = AddressLines[i].Trim();
-                    if ((line.IndexOf(s) == 0) && (s.EndsWith(".") || (line.Length == s.Length) || char.IsWhiteSpace(line[s.Length])))
+                    if (StartsWithSalutation(AddressLines[i].Trim(), s))
                     {
                         return i;
                     }
@@ -2702,7 +2701,7 @@ namespace Client.Businesslogic
 
             foreach (string s in salutations.OrderByDescending(s => s.Length))
             {
-                if ((lt.IndexOf(s) == 0) && (s.EndsWith(".") || (lt.Length == s.Length) || char.IsWhiteSpace(lt[s.Length])))
+                if (StartsWithSalutation(lt, s))
                 {
                     return lt.Substring(s.Length, lt.Length - s.Length).Trim();
                 }
@@ -2728,7 +2727,7 @@ namespace Client.Businesslogic
 
             foreach (string s in salutations.OrderByDescending(s => s.Length))
             {
-                if ((lt.IndexOf(s) == 0) && (s.EndsWith(".") || (lt.Length == s.Length) || char.IsWhiteSpace(lt[s.Length])))
+                if (StartsWithSalutation(lt, s))
                 {
                     return s;
                 }
@@ -2736,6 +2735,12 @@ namespace Client.Businesslogic
 
             return null;
         } //private string GetSalutation(string line)
+
+        // A salutation starts the line as a word of its own: "Frau Meier", not "Frauke Meier"; one ending in a dot may run on.
+        private static bool StartsWithSalutation(string line, string salutation)
+        {
+            return (line.IndexOf(salutation) == 0) && (salutation.EndsWith(".") || (line.Length == salutation.Length) || char.IsWhiteSpace(line[salutation.Length]));
+        } //private static bool StartsWithSalutation(string line, string salutation)
 
         private string RemoveSalutation(string line)
         {
