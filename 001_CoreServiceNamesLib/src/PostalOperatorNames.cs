@@ -43,7 +43,7 @@ namespace CoreServiceNamesLib
         public const string Dtst = "DTST";
 
         /// <summary>
-        /// Differs from ClientNames.LorbeVelClient, which is "lorbeVelClient" with a lowercase r
+        /// Differs from ClientNames.LorbeVelClient, which is "lorbeVelClient" with a lowercase l
         /// and a suffix.
         /// </summary>
         public const string LorbeVel = "LorbeVel";
