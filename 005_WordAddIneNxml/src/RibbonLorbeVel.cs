@@ -433,12 +433,10 @@ namespace WordAddIn_eN_xml
                 // already made record 1 active.
                 try
                 {
-                    // Subtracting ActiveRecord from itself leaves FirstRecord, e.g. FirstRecord 3
-                    // makes record 3 active; if Word rejects the number, the view and the record
-                    // are restored, 0 is returned and the caller reports that no documents were found.
-                    doc.MailMerge.DataSource.ActiveRecord = (Word.WdMailMergeActiveRecord)((int)doc.MailMerge.DataSource.ActiveRecord -
-                                                                                                (int)doc.MailMerge.DataSource.ActiveRecord +
-                                                                                                doc.MailMerge.DataSource.FirstRecord);
+                    // A record number makes that record active, e.g. FirstRecord 3 makes record 3
+                    // active; if Word rejects the number, the view and the record are restored, 0
+                    // is returned and the caller reports that no documents were found.
+                    doc.MailMerge.DataSource.ActiveRecord = (Word.WdMailMergeActiveRecord)doc.MailMerge.DataSource.FirstRecord;
                 }
                 catch (Exception)
                 {
@@ -498,12 +496,9 @@ namespace WordAddIn_eN_xml
             // Alte Einstellungen wieder setzen.
             doc.MailMerge.ViewMailMergeFieldCodes = viewMailMergeFieldCodes;
             // Serienbriefdatensätze zurücksetzen.
-            doc.MailMerge.DataSource.ActiveRecord = (Word.WdMailMergeActiveRecord)((int)doc.MailMerge.DataSource.ActiveRecord -
-                                                                                   (int)doc.MailMerge.DataSource.ActiveRecord +
-                                                                                   activeRecord);
+            doc.MailMerge.DataSource.ActiveRecord = (Word.WdMailMergeActiveRecord)activeRecord;
             // By now the field view and the record shown before the call have been restored, the
-            // record through the same self-cancelling arithmetic as the jump; the count covers
-            // only the exported records.
+            // record by its number as in the jump; the count covers only the exported records.
             return recordsCount;
         }
 
