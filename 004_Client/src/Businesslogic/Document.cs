@@ -22,7 +22,7 @@ namespace Client.Businesslogic
     {
         #region Properties
 
-        public int Id { get; private set; } //Interne ID des Dokuments. Kann nicht über Id vergeben anhand des Index in DocumentsGlobal aktualisiert werden.
+        public int Id { get; private set; } //Interne ID des Dokuments. Wird über SetId anhand des Index in der Dokumentenliste aktualisiert.
 
         public string DocumentCorrectionName { get; private set; }
 
@@ -255,7 +255,7 @@ namespace Client.Businesslogic
 
             public bool RequiresPdfValidation { get; private set; } = true; //true, wenn die PDF Datei in diesem Zustand validiert werden muss
 
-            public bool PdfIsValid { get; private set; } //PdfData ist gültig, er enthält keine verschlüsselten Seiten, nur Schwarz/Weiss. Versand und Email möglich
+            public bool PdfIsValid { get; private set; } //PdfData ist gültig: kein Kennwortschutz, A4-Hochformat, Größe/Seitenlimit eingehalten, Sperrflächen frei. Versand und Email möglich
             public bool FaxIsValid { get; private set; } //PdfData ist gültig für Fax  (mind. ContentAreaTypes.HighlightDocument)
 
             public int ContentMovedHorizontal { get; private set; } //Horizontale Verschiebung vom Inhalt
@@ -1126,7 +1126,7 @@ namespace Client.Businesslogic
             ContentArea area = ContentAreaFromOutputArea(outputArea, group, page, color, id);
 
             bool found = false;
-            int imax = 0;
+            int foundIndex = 0;
 
             if (type != ContentAreaType.Invalid)
             {
@@ -1142,7 +1142,7 @@ namespace Client.Businesslogic
                     if ((a.Name == area.Name) && (a.Group == area.Group) && (a.Page == area.Page) && (a.Type == area.Type) && (a.Id == area.Id))
                     {
                         found = true;
-                        imax = i;
+                        foundIndex = i;
                         break;
                     }
                 }
@@ -1150,11 +1150,11 @@ namespace Client.Businesslogic
 
             if (found)
             {
-                this._ContentAreas[imax].Left = area.Left;
-                this._ContentAreas[imax].Top = area.Top;
-                this._ContentAreas[imax].Right = area.Right;
-                this._ContentAreas[imax].Bottom = area.Bottom;
-                this._ContentAreas[imax].Color = area.Color;
+                this._ContentAreas[foundIndex].Left = area.Left;
+                this._ContentAreas[foundIndex].Top = area.Top;
+                this._ContentAreas[foundIndex].Right = area.Right;
+                this._ContentAreas[foundIndex].Bottom = area.Bottom;
+                this._ContentAreas[foundIndex].Color = area.Color;
             }
             else
             {
@@ -1953,8 +1953,8 @@ namespace Client.Businesslogic
 
             float scaleFactor = this.ocrHelper.GetImageDpiScaled() / 25.4f;
 
-            int width = (int)(210 * scaleFactor);
-            int height = (int)(297 * scaleFactor);
+            int width = (int)(Layouts.A4Portrait.Size.Width * scaleFactor);
+            int height = (int)(Layouts.A4Portrait.Size.Height * scaleFactor);
 
             using (PdfBitmap bitmap = new PdfBitmap(width, height, true))
             {
@@ -2053,17 +2053,17 @@ namespace Client.Businesslogic
         {
             Dictionary<string, string> ocrContents;
 
-            bool senderChanged = (getSender && string.IsNullOrWhiteSpace(this.OcrCache.GetSender(postalSender)));
-            bool recipientChanged = (getRecipient && string.IsNullOrWhiteSpace(this.OcrCache.GetRecipient(postalAddress)));
+            bool senderNeedsOcr = (getSender && string.IsNullOrWhiteSpace(this.OcrCache.GetSender(postalSender)));
+            bool recipientNeedsOcr = (getRecipient && string.IsNullOrWhiteSpace(this.OcrCache.GetRecipient(postalAddress)));
 
-            if (senderChanged || recipientChanged)
+            if (senderNeedsOcr || recipientNeedsOcr)
             {
                 this.log.Debug(String.Format("{0}: OCR Cache Aktualisierung wird durchgeführt.", this.Id));
                 //======================
                 //OCR
                 //======================
 
-                ocrContents = this.ocrHelper.DoOcr(GetOcrImages(pdf, postalSender, postalAddress, senderChanged, recipientChanged));
+                ocrContents = this.ocrHelper.DoOcr(GetOcrImages(pdf, postalSender, postalAddress, senderNeedsOcr, recipientNeedsOcr));
 
                 //======================
                 //Cache
@@ -2104,7 +2104,7 @@ namespace Client.Businesslogic
         public void ValidatePdf(bool IsOverlayDocument = false)
         {
             int errors = 0;
-            int errorsValidPlex = 0; //nur gültig wenn mind. ein Fehler gefunden wurde
+            int errorsValidPlex = 0; //Fehler, die auch den Faxversand ausschließen (Format, Größe, Seitenzahl)
 
             this.Flags.SetPdfIsNotValid();
             this.Flags.SetFaxIsNotValid();
@@ -2352,9 +2352,9 @@ namespace Client.Businesslogic
         {
             List<string> rErrorMesssages = new List<string>();
 
-            foreach(ErrorMessage errorMessages in this.ErrorMessages.FindAll(e => e.ErrorSource == type))
+            foreach(ErrorMessage errorMessage in this.ErrorMessages.FindAll(e => e.ErrorSource == type))
             {
-                rErrorMesssages.Add(errorMessages.Message);
+                rErrorMesssages.Add(errorMessage.Message);
             }
 
             return rErrorMesssages;
@@ -2616,11 +2616,11 @@ namespace Client.Businesslogic
             {
                 this.Letter.Salutation = this.GetSalutation(this.AddressLines[0]);
 
-                string hasContactLine;
+                string nameLine;
                 int firstNameLine;
 
-                int contactLineIndec = this.FindContactLine(maxLine);
-                if (contactLineIndec > 0)
+                int contactLineIndex = this.FindContactLine(maxLine);
+                if (contactLineIndex > 0)
                 {
                     this.Letter.Company = RemoveSalutation(this.AddressLines[0]);
                     if ((string.IsNullOrEmpty(this.Letter.Company)) && (this.AddressLines.Length > 1))
@@ -2628,35 +2628,35 @@ namespace Client.Businesslogic
                         this.Letter.Company = this.AddressLines[1].Trim();
                     }
 
-                    hasContactLine = this.RemoveContactSalutation(this.AddressLines[contactLineIndec]);
+                    nameLine = this.RemoveContactSalutation(this.AddressLines[contactLineIndex]);
                 }
                 else
                 {
-                    hasContactLine = RemoveSalutation(this.AddressLines[0]);
+                    nameLine = RemoveSalutation(this.AddressLines[0]);
                 }
-                firstNameLine = contactLineIndec;
+                firstNameLine = contactLineIndex;
 
-                if ((string.IsNullOrEmpty(hasContactLine)) && (maxLine > contactLineIndec))
+                if ((string.IsNullOrEmpty(nameLine)) && (maxLine > contactLineIndex))
                 {
                     firstNameLine++;
-                    hasContactLine = this.AddressLines[firstNameLine].Trim();
+                    nameLine = this.AddressLines[firstNameLine].Trim();
                 }
 
-                if (!string.IsNullOrEmpty(hasContactLine))
+                if (!string.IsNullOrEmpty(nameLine))
                 {
-                    this.Letter.Title = GetTitle(hasContactLine);
+                    this.Letter.Title = GetTitle(nameLine);
 
-                    hasContactLine = RemoveTitle(hasContactLine);
-                    if ((string.IsNullOrEmpty(hasContactLine)) && (maxLine > firstNameLine))
+                    nameLine = RemoveTitle(nameLine);
+                    if ((string.IsNullOrEmpty(nameLine)) && (maxLine > firstNameLine))
                     {
                         firstNameLine++;
-                        hasContactLine = this.AddressLines[firstNameLine].Trim();
+                        nameLine = this.AddressLines[firstNameLine].Trim();
                     }
 
-                    if (!string.IsNullOrEmpty(hasContactLine))
+                    if (!string.IsNullOrEmpty(nameLine))
                     {
-                        this.Letter.FirstName = GetFirstName(hasContactLine);
-                        this.Letter.LastName = GetLastName(hasContactLine);
+                        this.Letter.FirstName = GetFirstName(nameLine);
+                        this.Letter.LastName = GetLastName(nameLine);
                     }
                 }
 
@@ -2936,7 +2936,7 @@ namespace Client.Businesslogic
             }
             else
             {
-                //Versuch die Anschrift als eine Landkreis zu validieren, wenn der Empfängerstaat nicht bekannt ist: https://de.wikipedia.org/wiki/Postleitzahl_(Deutschland)
+                //Versuch die Anschrift als deutsche Anschrift (PLZ-Ort-Zeile) zu validieren, wenn der Empfängerstaat nicht bekannt ist: https://de.wikipedia.org/wiki/Postleitzahl_(Deutschland)
                 Regex rgxZipCodeCityDE = new Regex(@"^((D-)|(D ))*\d{5}\s+[A-Za-z0-9ÄÖÜäöüß_]+");
                 if (rgxZipCodeCityDE.IsMatch(this.AddressLines[lastAdressLine]))
                 {
@@ -3042,8 +3042,8 @@ namespace Client.Businesslogic
                 }
                 else
                 {
-                    Regex rgxZipCodeNotNumber = new Regex(@"^([\d]{5})$");
-                    if (!rgxZipCodeNotNumber.IsMatch(this.Letter.ZipCode))
+                    Regex rgxZipCodeFiveDigits = new Regex(@"^([\d]{5})$");
+                    if (!rgxZipCodeFiveDigits.IsMatch(this.Letter.ZipCode))
                     {
                         this.log.Debug(String.Format("{0}: ValidateAddress: Letter.ZipCode besteht nicht aus 5 Ziffern ({1}).", this.Id, this.Letter.ZipCode));
                         this.ErrorMessages.Add(new ErrorMessage(ErrorSources.AdressValidation, "Die Postleitzahl (" + this.Letter.ZipCode + ") muss aus exakt fünf Ziffern bestehen."));
@@ -3200,8 +3200,8 @@ namespace Client.Businesslogic
 
             if (!pageImageCache.Keys.Contains(page))
             {
-                int width = (int)(210 * this.Options.ValidatePdfImageScaleFactor);
-                int height = (int)(297 * this.Options.ValidatePdfImageScaleFactor);
+                int width = (int)(Layouts.A4Portrait.Size.Width * this.Options.ValidatePdfImageScaleFactor);
+                int height = (int)(Layouts.A4Portrait.Size.Height * this.Options.ValidatePdfImageScaleFactor);
                 using (PdfBitmap bitmap = new PdfBitmap(width, height, true))
                 {
                     pdf.Pages[page].Render(bitmap, 0, 0, width, height, PageRotate.Normal, RenderFlags.FPDF_PRINTING);
