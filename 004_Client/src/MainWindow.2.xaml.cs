@@ -26,11 +26,11 @@ namespace Client
 		private List<AutoSession> GetBearbeitungsList()
 		{
 			List<string> paths = Directory.GetDirectories(sessionFolder, "ens*", SearchOption.TopDirectoryOnly).OrderBy(f => f).ToList();
-			List<AutoSession> xmls = new List<AutoSession>();
+			List<AutoSession> sessions = new List<AutoSession>();
 
 			foreach (string path in paths)
 			{
-				string fName = Path.GetFileName(path);
+				string folderName = Path.GetFileName(path);
 
 				Parameter para = new Parameter();
 				if (para.Auslesen(path))
@@ -47,7 +47,7 @@ namespace Client
 						}
 						else
 						{
-							log.Info($"Im Ordner: {fName} existiert die XML-Datei: Status. Momentaner Status: {session.Status.Current}.");
+							log.Info($"Im Ordner: {folderName} existiert die XML-Datei: Status. Momentaner Status: {session.Status.Current}.");
 							List<string> sendeFiles = GetSendeFiles(session);
 							if (sendeFiles.Count > 0)
 							{
@@ -57,7 +57,7 @@ namespace Client
 																MessageBoxImage.Exclamation))
 								{
 									ignoreSession = true;
-									log.Info("Abarbeitung des Session-Ordners: " + fName + " wurde durch Benutzer gestoppt.");
+									log.Info("Abarbeitung des Session-Ordners: " + folderName + " wurde durch Benutzer gestoppt.");
 									session.Status.SetStatus(StatusXml.Status.abgearbeitet);
 									int counterNew = 1;
 									foreach (string pdfPath in sendeFiles)
@@ -73,12 +73,12 @@ namespace Client
 								}
 								else
 								{
-									log.Info("Abarbeitung des Session-Ordners: " + fName + " wird fortgesetzt.");
+									log.Info("Abarbeitung des Session-Ordners: " + folderName + " wird fortgesetzt.");
 								}
 							}
 							else
 							{
-								log.Info("Abarbeitung des Session-Ordners: " + fName + " wurde gestoppt, da keine noch zu bearbeitetenden PDFs übrig.");
+								log.Info("Abarbeitung des Session-Ordners: " + folderName + " wurde gestoppt, da keine noch zu bearbeitetenden PDFs übrig.");
 								ignoreSession = true;
 								session.Status.SetStatus(StatusXml.Status.abgearbeitet);
 							}
@@ -86,12 +86,12 @@ namespace Client
 					}
 					else if (GetSendeFiles(session).Count == 0)
 					{
-						log.Info("Im Ordner: " + fName + " existiert keine XML-Datei: Status.xml und es existieren keine zu verarbeitenden PDFs, Session wird ignoriert.");
+						log.Info("Im Ordner: " + folderName + " existiert keine XML-Datei: Status.xml und es existieren keine zu verarbeitenden PDFs, Session wird ignoriert.");
 						ignoreSession = true;
 					}
 					else
 					{
-						log.Info("Im Ordner: " + fName + " existiert noch keine XML-Datei: Status.xml");
+						log.Info("Im Ordner: " + folderName + " existiert noch keine XML-Datei: Status.xml");
 					}
 
 					if (!ignoreSession)
@@ -102,7 +102,7 @@ namespace Client
 						}
 						else
 						{
-							xmls.Add(session);
+							sessions.Add(session);
 						}
 					}
 					else
@@ -115,12 +115,12 @@ namespace Client
 				}
 				else
 				{
-					log.Error("Ordner: " + fName + " konnte aufgrund von fehlender Text-Datei: Parameter nicht zur Verarbeitungsliste hinzugefügt werden.");
+					log.Error("Ordner: " + folderName + " konnte aufgrund von fehlender Text-Datei: Parameter nicht zur Verarbeitungsliste hinzugefügt werden.");
 				}
 			}
 
-			xmls = xmls.OrderBy(a => a.Para.Prio).ThenBy(a => a.Para.User).ToList();
-			return xmls;
+			sessions = sessions.OrderBy(a => a.Para.Prio).ThenBy(a => a.Para.User).ToList();
+			return sessions;
 		}
 
 		private List<string> GetSendeFiles(AutoSession session)
@@ -185,10 +185,10 @@ namespace Client
 			currentBzlDe = session.Para.BzlDe;
 			currentBzlXq = session.Para.BzlXq;
 
-			string zpID = session.Para.PzaId;
-			string zpZA = session.Para.PzaAz;
-			string zpAB = session.Para.PzaSender;
-			string zpOPT = session.Para.PzaOptions;
+			string pzaId = session.Para.PzaId;
+			string pzaAz = session.Para.PzaAz;
+			string pzaSender = session.Para.PzaSender;
+			string pzaOptions = session.Para.PzaOptions;
 
 			if (!File.Exists(session.Status.FullFilename))
 			{
@@ -221,8 +221,8 @@ namespace Client
 				// Save the currently used user that has been set corresponding to the parameter file.
 				session.Status.SetUsedUser(session.Para.User);
 
-				Stopwatch watch2 = new Stopwatch();
-				watch2.Start();
+				Stopwatch stopwatch = new Stopwatch();
+				stopwatch.Start();
 				countSessionFiles = filesToLoad.Count();
 				int counter = 0;
 
@@ -237,11 +237,11 @@ namespace Client
 						ClearDocumentList();
 						try
 						{
-							Pdf document = PdfOpen(session.Para.PdfToLoadFullname, false);
-							if (document != null)
+							Pdf pdf = PdfOpen(session.Para.PdfToLoadFullname, false);
+							if (pdf != null)
 							{
-								PdfProcess(document);
-								Businesslogic.Document doc = DocumentCreate(document);
+								PdfProcess(pdf);
+								Businesslogic.Document doc = DocumentCreate(pdf);
 								if (doc != null)
 								{
 									if (File.Exists(session.Para.PdfToLoadFullname + ".json"))
@@ -280,7 +280,7 @@ namespace Client
 									{
 										doc.SetBzl(currentBzlXq);
 									}
-									doc.SetPza(zpID, zpZA, zpAB, zpOPT);
+									doc.SetPza(pzaId, pzaAz, pzaSender, pzaOptions);
 									doc.ValidatePdf();
 									if (AddSessionProcessSteps(doc, session.Para))
 									{
@@ -371,7 +371,7 @@ namespace Client
 					session.Status.SetPdfLog(pdfStatus);
 					allPdfs.Add(pdfStatus);
 
-					watch2.Stop();
+					stopwatch.Stop();
 
 					if (cancelSession)
 					{

@@ -129,14 +129,14 @@ namespace Client
 
 		private void rbFarbDruck_Checked(object sender, RoutedEventArgs e)
 		{
-			this.pdfViewerDocument.RenderFlags = 0;
-			this.pdfViewerAttachment.RenderFlags = 0;
+			this.pdfViewerDocument.RenderFlags = RenderFlags.None;
+			this.pdfViewerAttachment.RenderFlags = RenderFlags.None;
 			Arguments.SetColor(this.rBFarbDruck.IsChecked);
-			foreach (Document current in this.documents)
+			foreach (Document doc in this.documents)
 			{
-				if (current.Letter != null)
+				if (doc.Letter != null)
 				{
-					current.Letter.Colored = this.rBFarbDruck.IsChecked.Value;
+					doc.Letter.Colored = this.rBFarbDruck.IsChecked.Value;
 				}
 			}
 			this.changeImage(this.rBFarbDruck.IsChecked.Value, this.rBduplex.IsChecked.Value);
@@ -149,11 +149,11 @@ namespace Client
 			this.pdfViewerDocument.RenderFlags = RenderFlags.FPDF_GRAYSCALE;
 			this.pdfViewerAttachment.RenderFlags = RenderFlags.FPDF_GRAYSCALE;
 			Arguments.SetColor(this.rBFarbDruck.IsChecked);
-			foreach (Document current in this.documents)
+			foreach (Document doc in this.documents)
 			{
-				if (current.Letter != null)
+				if (doc.Letter != null)
 				{
-					current.Letter.Colored = this.rBFarbDruck.IsChecked.Value;
+					doc.Letter.Colored = this.rBFarbDruck.IsChecked.Value;
 				}
 			}
 			this.changeImage(this.rBFarbDruck.IsChecked.Value, this.rBduplex.IsChecked.Value);
@@ -164,21 +164,21 @@ namespace Client
 		private void rBDuplex_Changed(object sender, RoutedEventArgs e)
 		{
 			bool value = this.rBduplex.IsChecked.Value;
-			bool flag = false;
-			Arguments.SetDuplex(new bool?(value));
-			foreach (Document current in this.documents)
+			bool anyDocumentChanged = false;
+			Arguments.SetDuplex(value);
+			foreach (Document doc in this.documents)
 			{
 
-				if (current.Letter != null && current.Letter.Duplex != value)
+				if (doc.Letter != null && doc.Letter.Duplex != value)
 				{
-					current.Letter.Duplex = value;
-					this.DocumentProcess(current);
-					flag = true;
+					doc.Letter.Duplex = value;
+					this.DocumentProcess(doc);
+					anyDocumentChanged = true;
 				}
 			}
 			this.changeImage(this.rBFarbDruck.IsChecked.Value, this.rBduplex.IsChecked.Value);
 			this.grdDocumentList.Items.Refresh();
-			if (flag)
+			if (anyDocumentChanged)
 			{
 				this.DocumentsUpdatePrices();
 				this.DocumentShow(this.currentDocument);
@@ -186,29 +186,29 @@ namespace Client
 			}
 		}
 
-		private void changeImage(bool druckArt1, bool druckArt2)
+		private void changeImage(bool colored, bool duplex)
 		{
-			if (!druckArt1 && !druckArt2)
+			if (!colored && !duplex)
 			{
 				this.druckArtImage.Source = new BitmapImage(new Uri("Resources/sw_simplex_t.png", UriKind.Relative));
 				return;
 			}
-			if (druckArt1 && !druckArt2)
+			if (colored && !duplex)
 			{
 				this.druckArtImage.Source = new BitmapImage(new Uri("Resources/farbe_simplex_t.png", UriKind.Relative));
 				return;
 			}
-			if (!druckArt1)
+			if (!colored)
 			{
-				if (druckArt2)
+				if (duplex)
 				{
 					this.druckArtImage.Source = new BitmapImage(new Uri("Resources/sw_duplex_t.png", UriKind.Relative));
 					return;
 				}
 			}
-			if (druckArt1)
+			if (colored)
 			{
-				if (druckArt2)
+				if (duplex)
 				{
 					this.druckArtImage.Source = new BitmapImage(new Uri("Resources/farbe_duplex_t.png", UriKind.Relative));
 				}
@@ -356,9 +356,7 @@ namespace Client
 				openFileDialog.InitialDirectory = Path.GetDirectoryName(this.overlayPdf.Fullname);
 				initialDirectory = this.overlayPdf.Fullname;
 			}
-			bool? showDialog = openFileDialog.ShowDialog();
-			bool flag = false;
-			if (showDialog.GetValueOrDefault() == flag & showDialog != null)
+			if (openFileDialog.ShowDialog() == false)
 			{
 				return;
 			}
@@ -402,9 +400,7 @@ namespace Client
 			{
 				return;
 			}
-			bool? isChecked = this.checkBoxEinschreibenDe.IsChecked;
-			bool flag = true;
-			if (isChecked.GetValueOrDefault() == flag & isChecked != null)
+			if (this.checkBoxEinschreibenDe.IsChecked == true)
 			{
 				this.comboBoxEinschreibenDe.IsEnabled = true;
 			}
@@ -424,9 +420,7 @@ namespace Client
 			{
 				return;
 			}
-			bool? isChecked = this.checkBoxEinschreibenXq.IsChecked;
-			bool flag = true;
-			if (isChecked.GetValueOrDefault() == flag & isChecked != null)
+			if (this.checkBoxEinschreibenXq.IsChecked == true)
 			{
 				this.comboBoxEinschreibenXq.IsEnabled = true;
 			}
@@ -458,22 +452,18 @@ namespace Client
 		{
 			this.grdOptionEinschreiben.IsEnabled = false;
 			this.DocumentUpdatePza();
-			bool flag = false;
-			bool? isChecked = this.checkBoxEinschreibenDe.IsChecked;
-			bool flag2 = true;
-			if (isChecked.GetValueOrDefault() == flag2 & isChecked != null)
+			bool einschreibenUnchecked = false;
+			if (this.checkBoxEinschreibenDe.IsChecked == true)
 			{
-				this.checkBoxEinschreibenDe.IsChecked = new bool?(false);
-				flag = true;
+				this.checkBoxEinschreibenDe.IsChecked = false;
+				einschreibenUnchecked = true;
 			}
-			isChecked = this.checkBoxEinschreibenXq.IsChecked;
-			flag2 = true;
-			if (isChecked.GetValueOrDefault() == flag2 & isChecked != null)
+			if (this.checkBoxEinschreibenXq.IsChecked == true)
 			{
-				this.checkBoxEinschreibenXq.IsChecked = new bool?(false);
-				flag = true;
+				this.checkBoxEinschreibenXq.IsChecked = false;
+				einschreibenUnchecked = true;
 			}
-			if (!flag)
+			if (!einschreibenUnchecked)
 			{
 				this.DocumentsUpdatePrices();
 				this.DocumentUiRefresh(this.currentDocument, false);
@@ -492,12 +482,12 @@ namespace Client
 		{
 			this.DocumentUpdatePza();
 			this.textBoxPzaSenderAddress.Text = "";
-			foreach (string current in this.currentPzaSetup.SenderOptionsParsed.Keys)
+			foreach (string senderKey in this.currentPzaSetup.SenderOptionsParsed.Keys)
 			{
-				if (this.currentPzaSetup.SenderSelected == this.currentPzaSetup.SenderOptionsParsed[current].DisplayName && this.currentPzaSetup.Senders.Keys.Contains(current))
+				if (this.currentPzaSetup.SenderSelected == this.currentPzaSetup.SenderOptionsParsed[senderKey].DisplayName && this.currentPzaSetup.Senders.Keys.Contains(senderKey))
 				{
-					Settings.Default.PzaLastSender = current;
-					this.textBoxPzaSenderAddress.Text = this.currentPzaSetup.Senders[current].Replace(", ", Environment.NewLine);
+					Settings.Default.PzaLastSender = senderKey;
+					this.textBoxPzaSenderAddress.Text = this.currentPzaSetup.Senders[senderKey].Replace(", ", Environment.NewLine);
 				}
 			}
 		}
@@ -508,7 +498,7 @@ namespace Client
 			if (string.IsNullOrWhiteSpace(this.currentPzaSetup.Aktenzeichen))
 			{
 				this.checkBoxPza.IsEnabled = false;
-				this.checkBoxPza.IsChecked = new bool?(false);
+				this.checkBoxPza.IsChecked = false;
 				return;
 			}
 			this.checkBoxPza.IsEnabled = true;
@@ -557,9 +547,7 @@ namespace Client
 			openFileDialog.FileName = "";
 			openFileDialog.DefaultExt = ".pdf";
 			openFileDialog.Filter = "PDF Dateien|*.pdf";
-			bool? showDialog = openFileDialog.ShowDialog();
-			bool flag = false;
-			if (showDialog.GetValueOrDefault() == flag & showDialog != null)
+			if (openFileDialog.ShowDialog() == false)
 			{
 				return;
 			}
@@ -644,9 +632,7 @@ namespace Client
 			openFileDialog.FileName = "";
 			openFileDialog.DefaultExt = ".pdf";
 			openFileDialog.Filter = "PDF Dateien|*.pdf";
-			bool? showDialog = openFileDialog.ShowDialog();
-			bool flag = false;
-			if (showDialog.GetValueOrDefault() == flag & showDialog != null)
+			if (openFileDialog.ShowDialog() == false)
 			{
 				return;
 			}
@@ -690,8 +676,8 @@ namespace Client
 			{
 				return;
 			}
-			bool flag = false;
-			string text = null;
+			bool refreshNeeded = false;
+			string adjustmentToReselect = null;
 			if (this.AddressAdjustmentButtonIsApply())
 			{
 				if (this.AddressAdjustmentApply())
@@ -700,11 +686,11 @@ namespace Client
 					this.AddressAdjustmentSetButtonEditText();
 					this.addressAreaContext.ReadonlyMode = true;
 					this.addressAreaContext.CanChangeAdjustmentSetting = false;
-					flag = true;
+					refreshNeeded = true;
 				}
 				if (this.addressAdjustmentSelected == "Adresskorrektur inaktiv")
 				{
-					flag = true;
+					refreshNeeded = true;
 				}
 			}
 			else
@@ -714,24 +700,24 @@ namespace Client
 					this.addressAdjustmentConfigurationActive = false;
 					if (this.AddressAdjustmentReset())
 					{
-						text = this.addressAdjustmentSelected;
+						adjustmentToReselect = this.addressAdjustmentSelected;
 						this.AddressAdjustmentSetButtonApplyText();
 						this.addressAreaContext.ReadonlyMode = false;
 						this.addressAreaContext.CanChangeAdjustmentSetting = true;
-						flag = true;
+						refreshNeeded = true;
 					}
 				}
 			}
-			if (flag)
+			if (refreshNeeded)
 			{
 				this.DocumentsUpdatePrices();
 				this.grdDocumentList.Items.Refresh();
 				this.DocumentShow(this.currentDocument);
 				this.DocumentUiRefresh(this.currentDocument, true);
-				if (text != null && text != "Automatische Adresskorrektur")
+				if (adjustmentToReselect != null && adjustmentToReselect != "Automatische Adresskorrektur")
 				{
 					this.allowAddressAdjustmentApplyOnSelect = false;
-					this.comboBoxListSettingsAddressAdjustment.SelectedItem = text;
+					this.comboBoxListSettingsAddressAdjustment.SelectedItem = adjustmentToReselect;
 					this.allowAddressAdjustmentApplyOnSelect = true;
 				}
 			}
@@ -795,47 +781,46 @@ namespace Client
 				this.Show();
 				return;
 			}
-			string stageFilename = "documents";
-			NewSession newSessionArguments = new NewSession(this.sessionFolder, stageFilename, this.currentProcessId);
-			if (newSessionArguments.IsValid)
+			string sessionName = "documents";
+			NewSession newSession = new NewSession(this.sessionFolder, sessionName, this.currentProcessId);
+			if (newSession.IsValid)
 			{
-				int num = 0;
+				int fileNumber = 0;
                 string pzaId = null;
 				string pzaAz = null;
 				string pzaSender = null;
 				string pzaOptions = null;
 				try
 				{
-					foreach (Document current in this.documents)
+					foreach (Document document in this.documents)
 					{
-						num++;
-						string path = System.IO.Path.Combine(newSessionArguments.FullPath, num.ToString("000000") + "_" + current.PdfFilename);
-						using Patagames.Pdf.Net.PdfDocument pdfDocument = Patagames.Pdf.Net.PdfDocument.Load(current.GetPdfContent(Document.ContentLevel.Final), null, null);
-						if (current.Attachments.Count > 0)
+						fileNumber++;
+						string path = System.IO.Path.Combine(newSession.FullPath, fileNumber.ToString("000000") + "_" + document.PdfFilename);
+						using Patagames.Pdf.Net.PdfDocument pdfDocument = Patagames.Pdf.Net.PdfDocument.Load(document.GetPdfContent(Document.ContentLevel.Final), null, null);
+						if (document.Attachments.Count > 0)
 						{
-							this.log.Info(string.Format("Dokument {0}: Füge Anhäng an.", current.Id));
-							foreach (Attachment current2 in current.Attachments)
+							this.log.Info(string.Format("Dokument {0}: Füge Anhäng an.", document.Id));
+							foreach (Attachment attachment in document.Attachments)
 							{
-								using Patagames.Pdf.Net.PdfDocument pdfDocument2 = Patagames.Pdf.Net.PdfDocument.Load(current2.PdfContent, null, null);
+								using Patagames.Pdf.Net.PdfDocument attachmentPdf = Patagames.Pdf.Net.PdfDocument.Load(attachment.PdfContent, null, null);
 								if (pdfDocument.Pages.Count > 0 && Arguments.Duplex && pdfDocument.Pages.Count % 2 != 0)
 								{
 									pdfDocument.Pages.InsertPageAt(pdfDocument.Pages.Count, pdfDocument.Pages[0].Width, pdfDocument.Pages[0].Height);
 								}
-								pdfDocument.Pages.ImportPages(pdfDocument2, null, pdfDocument.Pages.Count);
-								pdfDocument2.Dispose();
+								pdfDocument.Pages.ImportPages(attachmentPdf, null, pdfDocument.Pages.Count);
+								attachmentPdf.Dispose();
 							}
 						}
 						pdfDocument.Save(path, Patagames.Pdf.Enums.SaveFlags.NoIncremental, 0);
 						pdfDocument.Dispose();
-						new List<string>();
-                        this.AddMetadataFile(current, path);
+                        this.AddMetadataFile(document, path);
 						
 						if (this.documents.Count == 1)
 						{
-							pzaId = current.PzaId;
-							pzaAz = current.PzaAz;
-							pzaSender = current.PzaSender;
-							pzaOptions = current.PzaOptions;
+							pzaId = document.PzaId;
+							pzaAz = document.PzaAz;
+							pzaSender = document.PzaSender;
+							pzaOptions = document.PzaOptions;
 						}
 					}
 					List<string> contents = new List<string>
@@ -855,8 +840,8 @@ namespace Client
 						contents.Add("pzaSender=" + pzaSender);
 						contents.Add("pzaOptions=" + pzaOptions);
 					}
-					File.WriteAllLines(Path.Combine(newSessionArguments.FullPath, "parameter.txt"), contents);
-					this.log.Info(string.Format("Session {0} aus {1} Dokumenten erfolgreich erstellt.", stageFilename, this.documents.Count));
+					File.WriteAllLines(Path.Combine(newSession.FullPath, "parameter.txt"), contents);
+					this.log.Info(string.Format("Session {0} aus {1} Dokumenten erfolgreich erstellt.", sessionName, this.documents.Count));
 					Arguments.SetModus(Client.Entities.Argument.Workflow.Auto);
 					this.CleanUpAndTryToLockSessionFolder(Client.Entities.Argument.Workflow.Auto);
 					if (!this.processIsClosing)
@@ -873,7 +858,7 @@ namespace Client
 				catch (Exception ex)
 				{
 					this.log.Error("Dokumente konnten nicht in Session gespeichert werden: " + ex.Message);
-					newSessionArguments.Remove();
+					newSession.Remove();
 					MessageBox.Show("Ein unerwarteter Fehler ist aufgetreten. Bitte wenden Sie sich an den Support.", "lorbeVel Fehler");
 					return;
 				}

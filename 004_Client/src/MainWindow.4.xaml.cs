@@ -112,11 +112,11 @@ namespace Client
 
         private void SendDocuments()
         {
-            string tempDocument = Path.Combine(Path.GetTempPath(), "lorbeVel_temp.pdf");
+            string tempPdfPath = Path.Combine(Path.GetTempPath(), "lorbeVel_temp.pdf");
 
-            if((File.Exists(tempDocument)))
+            if((File.Exists(tempPdfPath)))
             {
-                File.Delete(tempDocument);
+                File.Delete(tempPdfPath);
             }
 
             foreach (Document doc in this.documents)
@@ -151,9 +151,9 @@ namespace Client
                                 pdf.Pages.ImportPages(anhangPdf, null, pdf.Pages.Count);
                                 anhangPdf.Dispose();
                             }
-                            pdf.Save(tempDocument, SaveFlags.NoIncremental);
+                            pdf.Save(tempPdfPath, SaveFlags.NoIncremental);
                             pdf.Dispose();
-                            doc.Letter.PdfContent = File.ReadAllBytes(tempDocument);
+                            doc.Letter.PdfContent = File.ReadAllBytes(tempPdfPath);
                         }
                         catch (Exception)
                         {
@@ -164,9 +164,9 @@ namespace Client
                         }
                         finally
                         {
-                            if ((File.Exists(tempDocument)))
+                            if ((File.Exists(tempPdfPath)))
                             {
-                                File.Delete(tempDocument);
+                                File.Delete(tempPdfPath);
                             }
                         }
                     }
@@ -222,11 +222,11 @@ namespace Client
 
                     try
                     {
-                        ClientOpenApi.DocumentInfo sendDocument = this.openApiService.SendDocumentEncryptedAsync(new ClientOpenApi.SendDocumentEncryptedModel { DocumentInfo = documentInfo, EncryptionInfo = documentEncryptionInfo }).Result;
+                        ClientOpenApi.DocumentInfo sendResult = this.openApiService.SendDocumentEncryptedAsync(new ClientOpenApi.SendDocumentEncryptedModel { DocumentInfo = documentInfo, EncryptionInfo = documentEncryptionInfo }).Result;
 
-                        if (sendDocument.Status == "cached")
+                        if (sendResult.Status == "cached")
                         {
-                            documentId = sendDocument.DocumentId;
+                            documentId = sendResult.DocumentId;
                             doc.Flags.SetIsSent();
                             this.grdDocumentList.Items.Refresh();
                             this.erfolgSent++;
@@ -234,14 +234,14 @@ namespace Client
                         }
                         else
                         {
-                            string log = "Unbekannter Fehler";
-                            ClientOpenApi.DocumentLog documentLog = sendDocument.DocumentLogs?.FirstOrDefault();
+                            string failureMessage = "Unbekannter Fehler";
+                            ClientOpenApi.DocumentLog documentLog = sendResult.DocumentLogs?.FirstOrDefault();
                             if (documentLog != null)
                             {
-                                log = documentLog.Message;
+                                failureMessage = documentLog.Message;
                             }
-                            this.log.Error($"Dokument {doc.Id}: Versand fehlgeschlagen: {log}");
-                            doc.AddCustomErrorMessage("Versand fehlgeschlagen: " + log);
+                            this.log.Error($"Dokument {doc.Id}: Versand fehlgeschlagen: {failureMessage}");
+                            doc.AddCustomErrorMessage("Versand fehlgeschlagen: " + failureMessage);
                         }
                     }
                     catch (Exception)

@@ -78,7 +78,7 @@ namespace Client
         private List<Document> documents;
         private int documentMaxId;
         private readonly string pruefDateiName = "autoIsActiv";
-        public Document currentDocument; // is used in PdfSeparatorHelper
+        public Document currentDocument; // is set by AddressAdjustmentHelper
         public Attachment currentAttachment;
         private AutoSession AutoSession { get; set; }
 
@@ -349,8 +349,6 @@ namespace Client
                     }
                 }
             }
-            #region UNverändert
-
             //Abfrage, ob der als Parameter angegebene Benutzer auch der Benutzer ist, mit dem Dokumente verschickt werden. 
             //ist der erlaubte Benutzer anders als der, mit dem man angemeldet ist, meldet man sich automatisch aus
             if (coreServiceLoggedIn && session.Para.CheckUser == true)
@@ -417,7 +415,6 @@ namespace Client
                 return true;
             }
             return false;
-            #endregion
         }
         #endregion
         #endregion
