@@ -274,15 +274,13 @@ namespace Client
         }
         private DocumentInfo GetFaxDocumentInfo()
         {
-            DocumentInfo result = new DocumentInfo()
+            return new DocumentInfo()
             {
                 OutputName = outputInfo.Name,
                 Address = new DocumentAddress(),
                 PdfContent = document.Letter.PdfContent,
                 DocumentOptions = new List<DocumentOption>()
             };
-
-            return result;
         }
         private DocumentEncryptionInfo EncryptDocument(DocumentInfo documentInfo)
         {

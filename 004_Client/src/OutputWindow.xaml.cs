@@ -181,8 +181,7 @@ namespace Client
             else
                 dialog.SelectedPath = copyTargetFolder;
 
-            System.Windows.Forms.DialogResult result = dialog.ShowDialog();
-            if (result == System.Windows.Forms.DialogResult.OK)
+            if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 // Kopiervorgang starten
                 this.buttonExportSent.IsEnabled = false;
@@ -210,8 +209,7 @@ namespace Client
             else
                 dialog.SelectedPath = copyTargetFolder;
 
-            System.Windows.Forms.DialogResult result = dialog.ShowDialog();
-            if (result == System.Windows.Forms.DialogResult.OK)
+            if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 // Kopiervorgang starten
                 this.buttonExportSent.IsEnabled = false;

@@ -87,8 +87,7 @@ namespace Patagames.Pdf.Net
 
         public FS_SIZEF GetPageSizeByIndex(int index)
         {
-            PdfPage page = Pages[index];
-            return new FS_SIZEF { Height = page.Height };
+            return new FS_SIZEF { Height = Pages[index].Height };
         }
 
         public void Save(Stream stream, SaveFlags flags = SaveFlags.NoIncremental, int version = 0)

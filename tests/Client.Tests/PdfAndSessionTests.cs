@@ -55,10 +55,10 @@ namespace Client.Tests
         [Fact]
         public void Load_Rules()
         {
-            Encoding bytes = Encoding.GetEncoding("ISO-8859-1");
-            string pdfa1 = bytes.GetString(TestPdfs.Changed(TestPdfs.Letter("Brief"), d => d.SetPdfA()));
+            Encoding latin1 = Encoding.GetEncoding("ISO-8859-1");
+            string pdfa1 = latin1.GetString(TestPdfs.Changed(TestPdfs.Letter("Brief"), d => d.SetPdfA()));
             Assert.Contains("<pdfaid:part>1<", pdfa1);
-            Pdf pdfa2 = Loaded(root, "pdfa2.pdf", bytes.GetBytes(pdfa1.Replace("<pdfaid:part>1<", "<pdfaid:part>2<")));
+            Pdf pdfa2 = Loaded(root, "pdfa2.pdf", latin1.GetBytes(pdfa1.Replace("<pdfaid:part>1<", "<pdfaid:part>2<")));
             File.WriteAllText(Path.Combine(root, "kaputt.pdf"), "kein PDF");
 
             Assert.False(pdfa2.ClaimsToBePDFA1());
