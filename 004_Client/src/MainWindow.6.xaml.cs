@@ -385,7 +385,7 @@ namespace Client
                 {
                     int version = GetFeatureSettingValueInt(feature, "Version");
                     string id = GetFeatureSettingValue(feature, "Id");
-                    if ((id != currentBranding.Id) || (version > currentBranding.Version)) //Branding changed? If yes parse new Branding from global-settings.
+                    if ((id != currentBranding.Id) || (version > currentBranding.Version)) //Branding changed? If yes parse new Branding from the feature settings.
                     {
                         brandingNew.Id = id;
                         brandingNew.Version = version;
@@ -410,7 +410,7 @@ namespace Client
                                 value = GetFeatureSettingValue(feature, "Logo.Margin");
                                 if (value != null) { brandingNew.Logo.Margin = GetFeatureSettingValueInt(feature, "Logo.Margin"); }
                             }
-                            else //Something went wrong - lower Branding.Version in order to get new Branding in next upload try.
+                            else //Something went wrong - lower Branding.Version in order to get new Branding in next download try.
                             {
                                 brandingNew.Version--;
                             }

@@ -310,10 +310,10 @@ namespace Client
             {
                 if (this.GetOutputPropertyBool(this.currentOutputInfo, "BZL.DE.Active"))
                 {
-                    List<string> deActivePersons = this.currentOutputInfo.GlobalSettings.Where(s => s.Name == "BZL.DE.Einschreiben").Select(s => s.Value).ToList();
+                    List<string> deActiveTypes = this.currentOutputInfo.GlobalSettings.Where(s => s.Name == "BZL.DE.Einschreiben").Select(s => s.Value).ToList();
                     foreach (FeatureSetting setting in einschreibenFeature.Settings.Where(f => f.Name == "DE"))
                     {
-                        if (deActivePersons.Contains(setting.Value))
+                        if (deActiveTypes.Contains(setting.Value))
                         {
                             retVal.DeActive = true;
                             retVal.DeSelection.Add(setting.Value);
@@ -323,10 +323,10 @@ namespace Client
 
                 if (this.GetOutputPropertyBool(this.currentOutputInfo, "BZL.XQ.Active"))
                 {
-                    List<string> xqActivePersons = this.currentOutputInfo.GlobalSettings.Where(s => s.Name == "BZL.XQ.Einschreiben").Select(s => s.Value).ToList();
+                    List<string> xqActiveTypes = this.currentOutputInfo.GlobalSettings.Where(s => s.Name == "BZL.XQ.Einschreiben").Select(s => s.Value).ToList();
                     foreach (FeatureSetting setting in einschreibenFeature.Settings.Where(f => f.Name == "XQ"))
                     {
-                        if (xqActivePersons.Contains(setting.Value))
+                        if (xqActiveTypes.Contains(setting.Value))
                         {
                             retVal.XqActive = true;
                             retVal.XqSelection.Add(setting.Value);

@@ -911,12 +911,12 @@ namespace Client
             {
                 try
                 {
-                    IDictionary<string, ClientOpenApi.DocumentPredictedPricesWithTax> ppls = this.openApiService.GetDocumentPredictedPricesWithTaxAsync(docs).Result;
+                    IDictionary<string, ClientOpenApi.DocumentPredictedPricesWithTax> predictedPrices = this.openApiService.GetDocumentPredictedPricesWithTaxAsync(docs).Result;
                     foreach (Client.Businesslogic.Document d in this.documents)
                     {
-                        if (ppls.ContainsKey(d.Id.ToString()))
+                        if (predictedPrices.ContainsKey(d.Id.ToString()))
                         {
-                            d.SetDocumentPredictedPrices(ppls[d.Id.ToString()]);
+                            d.SetDocumentPredictedPrices(predictedPrices[d.Id.ToString()]);
                         }
                     }
                 }

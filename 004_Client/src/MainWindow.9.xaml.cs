@@ -26,7 +26,7 @@ namespace Client
                 return false;
             }
 
-            double paymentUnbilled = 0;   // Zwischenspeicher Umsatzgrenze - laufer Umsatz
+            double paymentAvailable = 0;   // Zwischenspeicher Umsatzgrenze bzw. Guthaben - laufender Umsatz
             double documentPriceSum = 0;  // Zwischenspeicher für Umsatz aller Dokumente
 
             bool error = false;
@@ -43,28 +43,28 @@ namespace Client
                         // Paymentlimit (Umsatzgrenze) ermitteln
                         if (this.currentCompanyBillingInfo.PaymentLimit != null)
                         {
-                            paymentUnbilled = (double)this.currentCompanyBillingInfo.PaymentLimit;
+                            paymentAvailable = (double)this.currentCompanyBillingInfo.PaymentLimit;
                         }
 
                         // restlichen Umsatz aktuelles Abrechnungsmonat ermitteln
                         if (this.currentCompanyBillingInfo.PaymentRunning != null)
                         {
-                            paymentUnbilled = paymentUnbilled - (double)this.currentCompanyBillingInfo.PaymentRunning;
+                            paymentAvailable = paymentAvailable - (double)this.currentCompanyBillingInfo.PaymentRunning;
                         }
 
                         // keine negativen Beträge
-                        if (paymentUnbilled < 0)
+                        if (paymentAvailable < 0)
                         {
-                            paymentUnbilled = 0;
+                            paymentAvailable = 0;
                         }
 
                         foreach (Businesslogic.Document document in this.documents)
                         {
-                            double? p = document.GetDocumentPredictedPrice(Client.Properties.Settings.Default.OptimizePrice, false);
+                            double? documentPrice = document.GetDocumentPredictedPrice(Client.Properties.Settings.Default.OptimizePrice, false);
 
-                            if (p != null && document.Flags.IsValid && this.currentOutputIsValid)
+                            if (documentPrice != null && document.Flags.IsValid && this.currentOutputIsValid)
                             {
-                                documentPriceSum += (double)p;
+                                documentPriceSum += (double)documentPrice;
                             }
                             else
                             {
@@ -77,7 +77,7 @@ namespace Client
                             return false;
                         }
 
-                        if (documentPriceSum <= paymentUnbilled)
+                        if (documentPriceSum <= paymentAvailable)
                         {
                             return true;
                         }
@@ -90,30 +90,30 @@ namespace Client
                         // Guthaben ermitteln
                         if (this.currentCompanyBillingInfo.PaymentBalance != null)
                         {
-                            paymentUnbilled = (double)this.currentCompanyBillingInfo.PaymentBalance;
+                            paymentAvailable = (double)this.currentCompanyBillingInfo.PaymentBalance;
                         }
 
                         // abzüglich des Preises für noch nicht abgerechnete Sendungen
                         if (this.currentCompanyBillingInfo.PaymentRunning != null)
                         {
-                            paymentUnbilled = paymentUnbilled - (double)this.currentCompanyBillingInfo.PaymentRunning;
+                            paymentAvailable = paymentAvailable - (double)this.currentCompanyBillingInfo.PaymentRunning;
                         }
 
                         // keine negativen Beträge
-                        if (paymentUnbilled < 0)
+                        if (paymentAvailable < 0)
                         {
-                            paymentUnbilled = 0;
+                            paymentAvailable = 0;
                         }
 
-                        paymentUnbilled = paymentUnbilled * billingTaxFactor;
+                        paymentAvailable = paymentAvailable * billingTaxFactor;
 
                         foreach (Businesslogic.Document document in this.documents)
                         {
-                            double? p = document.GetDocumentPredictedPrice(Client.Properties.Settings.Default.OptimizePrice, true);
+                            double? documentPrice = document.GetDocumentPredictedPrice(Client.Properties.Settings.Default.OptimizePrice, true);
 
-                            if (p != null && document.Flags.IsValid && this.currentOutputIsValid)
+                            if (documentPrice != null && document.Flags.IsValid && this.currentOutputIsValid)
                             {
-                                documentPriceSum += (double)p;
+                                documentPriceSum += (double)documentPrice;
                             }
                             else
                             {
@@ -126,7 +126,7 @@ namespace Client
                             return false;
                         }
 
-                        if (documentPriceSum <= paymentUnbilled)
+                        if (documentPriceSum <= paymentAvailable)
                         {
                             return true;
                         }
@@ -258,8 +258,8 @@ namespace Client
         }
 
         /// <summary>
-        /// Bereinigt ggf. sessionFolder (client_lck_-Dateien zu nicht mehr aktiven Prozessen) 
-        /// und sperrt (legt lck-Datei an)
+        /// Bereinigt ggf. sessionFolder (workingProcess_-Dateien zu nicht mehr aktiven Prozessen) 
+        /// und sperrt im Auto-Modus (legt Sperrdatei an)
         /// - falls nötig setzt den ProcessIsClosingFlag 
         /// </summary>
         /// <param name="modus">Ausführungsmodus (Manuell/Auto) aus Aufrufparametern</param>
@@ -272,11 +272,11 @@ namespace Client
             // bei Batch Modus Session "sperren", falls alle Arbeitsprozesse fertig sind beenden 
             if (modus == Entities.Argument.Workflow.Auto)
             {
-                int i = GetHighestLockingProcessId();
+                int lockingProcessId = GetHighestLockingProcessId();
 
-                if (i > 0)
+                if (lockingProcessId > 0)
                 {
-                    log.Debug(string.Format($"Aktiver Hintergrundprozess mit Id {i} gefunden."));
+                    log.Debug(string.Format($"Aktiver Hintergrundprozess mit Id {lockingProcessId} gefunden."));
 
                     log.Info("Beende Anwendung automatisch.");
                     this.processIsClosing = true;
@@ -291,9 +291,9 @@ namespace Client
                 {
                     Thread.Sleep(100);
 
-                    i = GetHighestLockingProcessId();
+                    lockingProcessId = GetHighestLockingProcessId();
 
-                    if (i > currentProcessId)
+                    if (lockingProcessId > currentProcessId)
                     {
                         // Lösche Lock-Datei, sonst bleibt der Prozess der ältere ist, ewig
                         RemoveLockFromSessionFolder();
@@ -302,7 +302,7 @@ namespace Client
                         break;
                     }
                 }
-                while (i > 0);
+                while (lockingProcessId > 0);
 
                 if (!this.processIsClosing)
                 {
@@ -463,11 +463,11 @@ namespace Client
         /// </summary>
         private void TryLockSessionFolder()
         {
-            string p = this.currentProcessId.ToString().Trim();
+            string processIdText = this.currentProcessId.ToString().Trim();
             string version = "";
             while (this.processLockFilename == null)
             {
-                string filepath = Path.Combine(this.sessionFolder, this.processLockFilemask + version + p);
+                string filepath = Path.Combine(this.sessionFolder, this.processLockFilemask + version + processIdText);
 
                 try
                 {
