@@ -85,7 +85,7 @@ namespace Client.Tests
             Assert.False(Directory.Exists(path));
         }
 
-        // Client manual send (MainWindow.3): a NewSession "documents" with the client's own keys; blank bzlDe is no value.
+        // Client manual send (MainWindow.CreateSessionFromDocuments): a NewSession "documents" with the client's own keys; blank bzlDe is no value.
         [Fact]
         public void ClientSession_ReadsItsOwnKeys()
         {
