@@ -372,7 +372,7 @@ namespace Client.Entities
 
         public void loadSettings()
         {
-            // [1] Load Saved Settings
+            // Load saved settings
             if (Properties.Settings.Default.AddressAdjustmentSettings != "") {
                 foreach (Settings setting in JsonConvert.DeserializeObject<List<Settings>>(Properties.Settings.Default.AddressAdjustmentSettings).OrderBy(s => s.Name)) {
                     currentSettings.Add(setting);

@@ -21,7 +21,7 @@ namespace Client.Entities
             Validate
         };
 
-        public Workflow Modus { get; private set; }               // (0-manuel, 1-automatisch)
+        public Workflow Modus { get; private set; }               // (0-manuell, 1-automatisch, 2-hotfolder, 3-validate)
         public bool removeTempPdfs;                             // ob die Temp.Pdfs gelöscht werden sollen
         public List<String> PdfsToLoad { get; set; }            // Liste der zu ladenden PDFs
 

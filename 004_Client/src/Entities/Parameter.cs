@@ -50,8 +50,7 @@ namespace Client.Entities {
       FolderPath = Folder;
       var file = Path.Combine(Folder, "parameter.txt");
       try {
-        var finf = new FileInfo(file);
-        FileDate = finf.LastWriteTime;
+        FileDate = new FileInfo(file).LastWriteTime;
         using (var sr = new StreamReader(file)) {
           while ((line = sr.ReadLine()) != null) {
             // Each key is tested on every line but kept only on its first match, so a later

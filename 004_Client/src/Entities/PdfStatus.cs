@@ -43,11 +43,11 @@ namespace Client.Entities {
       Versandtstatus = doc.Flags.IsSent;
       Pages = pdf.Pages;
       Fullname = pdf.Fullname;
-      string sessionId;
+      string folderName;
       if (Fullname != null) {
-        sessionId = new DirectoryInfo(Path.GetDirectoryName(Fullname)).Name;
+        folderName = new DirectoryInfo(Path.GetDirectoryName(Fullname)).Name;
         // Substring(0, 9) requires the parent folder name to have at least nine characters.
-        SessionId = sessionId.Substring(0, 9);
+        SessionId = folderName.Substring(0, 9);
       }
       if (pdf.Filename != FileName) {
         FileName = "Fehler: Pdf-Name " + pdf.Filename + " ungültig.";
@@ -75,8 +75,8 @@ namespace Client.Entities {
       Timestamp = DateTime.Now;
       Fullname = fullFilename;
       if (Fullname != null) {
-        var sessionId = new DirectoryInfo(Path.GetDirectoryName(Fullname)).Name;
-        SessionId = sessionId.Substring(0, 9);
+        var folderName = new DirectoryInfo(Path.GetDirectoryName(Fullname)).Name;
+        SessionId = folderName.Substring(0, 9);
       }
       Fehlermeldung = fehler;
       Versandtstatus = false;
@@ -87,8 +87,8 @@ namespace Client.Entities {
       Timestamp = timestamp;
       Fullname = fullFilename;
       if (!string.IsNullOrEmpty(Fullname)) {
-        var sessionId = new DirectoryInfo(Path.GetDirectoryName(Fullname)).Name;
-        SessionId = sessionId.Substring(0, 9);
+        var folderName = new DirectoryInfo(Path.GetDirectoryName(Fullname)).Name;
+        SessionId = folderName.Substring(0, 9);
       }
       Fehlermeldung = Fehler;
     }

@@ -93,16 +93,16 @@ namespace Client.Entities
         private int CheckedPageNumberRecDocument { get; set; }
         private int CheckedPageNumberRecAttachment { get; set; }
         private Rectangle CanvasRec { get; set; }
-        private Point RecP1 { get; set; }
-        private Point RecP2 { get; set; }
-        private Point CanvasP3 { get; set; }
-        private Point CanvasP4 { get; set; }
-        private Size CanvasS3 { get; set; }
+        private Point RecTopLeft { get; set; }
+        private Point RecBottomRight { get; set; }
+        private Point CanvasTopLeft { get; set; }
+        private Point CanvasBottomRight { get; set; }
+        private Size CanvasSize { get; set; }
 
         private SeparatorAreaDataContext SeparatorAreaDataContext { get; set; }
 
-        private ProBar pB { get; set; }
-        private Thread Th { get; set; }
+        private ProBar ProgressWindow { get; set; }
+        private Thread ProgressThread { get; set; }
 
 
 
@@ -174,8 +174,8 @@ namespace Client.Entities
             };
 
 
-            RecP1 = new Point(0, 0);
-            RecP2 = new Point(0, 0);
+            RecTopLeft = new Point(0, 0);
+            RecBottomRight = new Point(0, 0);
 
             CheckedValueRec = new double[4];
 
@@ -390,15 +390,15 @@ namespace Client.Entities
 
             try
             {
-                CanvasP3 = PdfViewerDocument.PageToClient(CheckedPageNumberRecDocument, RecP1);
-                CanvasP4 = PdfViewerDocument.PageToClient(CheckedPageNumberRecDocument, RecP2);
+                CanvasTopLeft = PdfViewerDocument.PageToClient(CheckedPageNumberRecDocument, RecTopLeft);
+                CanvasBottomRight = PdfViewerDocument.PageToClient(CheckedPageNumberRecDocument, RecBottomRight);
 
-                CanvasS3 = new Size(CanvasP4.X - CanvasP3.X, CanvasP4.Y - CanvasP3.Y);
+                CanvasSize = new Size(CanvasBottomRight.X - CanvasTopLeft.X, CanvasBottomRight.Y - CanvasTopLeft.Y);
 
 
                 CanvasRec = new Rectangle();
-                CanvasRec.Height = CanvasS3.Height;
-                CanvasRec.Width = CanvasS3.Width;
+                CanvasRec.Height = CanvasSize.Height;
+                CanvasRec.Width = CanvasSize.Width;
 
 
 
@@ -420,8 +420,8 @@ namespace Client.Entities
 
                 CanvasDocument.Children.Insert(0, CanvasRec);
 
-                Canvas.SetLeft(CanvasRec, CanvasP3.X);
-                Canvas.SetTop(CanvasRec, CanvasP3.Y);
+                Canvas.SetLeft(CanvasRec, CanvasTopLeft.X);
+                Canvas.SetTop(CanvasRec, CanvasTopLeft.Y);
             }
             catch
             {
@@ -432,17 +432,17 @@ namespace Client.Entities
         {
             foreach (var area in areaList)
             {
-                Point p1 = new Point(area.Right, area.Bottom);
-                Point p2 = new Point(area.Left, area.Top);
+                Point bottomRight = new Point(area.Right, area.Bottom);
+                Point topLeft = new Point(area.Left, area.Top);
 
-                Point a = pdfViewer.PageToClient(page, p2);
-                Point b = pdfViewer.PageToClient(page, p1);
+                Point canvasTopLeft = pdfViewer.PageToClient(page, topLeft);
+                Point canvasBottomRight = pdfViewer.PageToClient(page, bottomRight);
 
-                Size s2 = new Size(b.X - a.X, b.Y - a.Y);
+                Size size = new Size(canvasBottomRight.X - canvasTopLeft.X, canvasBottomRight.Y - canvasTopLeft.Y);
 
                 Rectangle CanvasArea = new Rectangle();
-                CanvasArea.Height = s2.Height;
-                CanvasArea.Width = s2.Width;
+                CanvasArea.Height = size.Height;
+                CanvasArea.Width = size.Width;
 
 
 
@@ -466,8 +466,8 @@ namespace Client.Entities
                 CanvasArea.Fill = myDrawingBrush;
 
                 targetCanvas.Children.Insert(0, CanvasArea);
-                Canvas.SetLeft(CanvasArea, a.X);
-                Canvas.SetTop(CanvasArea, a.Y);
+                Canvas.SetLeft(CanvasArea, canvasTopLeft.X);
+                Canvas.SetTop(CanvasArea, canvasTopLeft.Y);
             }
         }
 
@@ -514,13 +514,13 @@ namespace Client.Entities
 
         public bool getSepStyle()
         {
-            var x = false;
+            var isDynamic = false;
             if (CheckedSepStyle == SeparationsArt.dynamisch)
             {
-                x = true;
+                isDynamic = true;
             }
 
-            return x;
+            return isDynamic;
         }
 
         public int getRecPageNum()
@@ -562,8 +562,8 @@ namespace Client.Entities
         public void setRecXLeftTop(double xLT, Document currentDoc)
         {
             CheckedValueRec[0] = xLT;
-            RecP1 = new Point(InputFitting("set", xLT), RecP1.Y);
-            RecP2 = new Point(RecP1.X + InputFitting("set", CheckedValueRec[2]), RecP2.Y);
+            RecTopLeft = new Point(InputFitting("set", xLT), RecTopLeft.Y);
+            RecBottomRight = new Point(RecTopLeft.X + InputFitting("set", CheckedValueRec[2]), RecBottomRight.Y);
 
             if (PdfViewerDocument.Document == null)
             {
@@ -577,8 +577,8 @@ namespace Client.Entities
         public void setRecYLeftTop(double yLT, Document currentDoc)
         {
             CheckedValueRec[1] = yLT;
-            RecP1 = new Point(RecP1.X, 842 - InputFitting("set", yLT));
-            RecP2 = new Point(RecP2.X, RecP1.Y - InputFitting("set", CheckedValueRec[3]));
+            RecTopLeft = new Point(RecTopLeft.X, 842 - InputFitting("set", yLT));
+            RecBottomRight = new Point(RecBottomRight.X, RecTopLeft.Y - InputFitting("set", CheckedValueRec[3]));
 
             if (PdfViewerDocument.Document == null)
             {
@@ -592,7 +592,7 @@ namespace Client.Entities
         public void setRecXRightBottom(double xRB, Document currentDoc)
         {
             CheckedValueRec[2] = xRB;
-            RecP2 = new Point(RecP1.X + InputFitting("set", xRB), RecP2.Y);
+            RecBottomRight = new Point(RecTopLeft.X + InputFitting("set", xRB), RecBottomRight.Y);
 
             if (PdfViewerDocument.Document == null)
             {
@@ -606,7 +606,7 @@ namespace Client.Entities
         public void setRecYRightBottom(double yRB, Document currentDoc)
         {
             CheckedValueRec[3] = yRB;
-            RecP2 = new Point(RecP2.X, RecP1.Y - InputFitting("set", yRB));
+            RecBottomRight = new Point(RecBottomRight.X, RecTopLeft.Y - InputFitting("set", yRB));
 
             if (PdfViewerDocument.Document == null)
             {
@@ -661,10 +661,10 @@ namespace Client.Entities
         {
             try
             {
-                pB = new ProBar();
-                pB.setEnd(CurrentDoc.PageTo);
-                pB.Show();
-                pB.loadprogressbar(0);
+                ProgressWindow = new ProBar();
+                ProgressWindow.setEnd(CurrentDoc.PageTo);
+                ProgressWindow.Show();
+                ProgressWindow.loadprogressbar(0);
                 Dispatcher.Run();
             }
             catch (Exception)
@@ -700,9 +700,9 @@ namespace Client.Entities
             OverlayPdf = overlayPdf;
             OverlayAllPages = overlayAllPages;
 
-            Th = new Thread(ThreadStartingPoint);
-            Th.SetApartmentState(ApartmentState.STA);
-            Th.IsBackground = true;
+            ProgressThread = new Thread(ThreadStartingPoint);
+            ProgressThread.SetApartmentState(ApartmentState.STA);
+            ProgressThread.IsBackground = true;
 
 
 
@@ -710,7 +710,7 @@ namespace Client.Entities
             switch (CheckedCurrent)
             {
                 case Separationswahl.Seitenanzahl:
-                    Th.Start();
+                    ProgressThread.Start();
                     Thread.Sleep(200);
                     listDoc = SepSiteCount(listDoc);
                     break;
@@ -720,10 +720,10 @@ namespace Client.Entities
 
                     Patagames.Pdf.FS_RECTF recta = new Patagames.Pdf.FS_RECTF()
                     {
-                        left = (float)RecP1.X,
-                        top = (float)RecP1.Y,
-                        right = (float)RecP2.X,
-                        bottom = (float)RecP2.Y
+                        left = (float)RecTopLeft.X,
+                        top = (float)RecTopLeft.Y,
+                        right = (float)RecBottomRight.X,
+                        bottom = (float)RecBottomRight.Y
                     };
 
                     var pageContent = PdfHelper.ExtractFromArea(PdfFile.GetContent(), CheckedPageNumberRecDocument + 1, new LorbeVelSharedLib.Area()
@@ -741,7 +741,7 @@ namespace Client.Entities
                     }
                     else
                     {
-                        Th.Start();
+                        ProgressThread.Start();
                         Thread.Sleep(200);
                         listDoc = SepKeyWord(listDoc, recta);
                     }
@@ -750,14 +750,14 @@ namespace Client.Entities
 
             try
             {
-                if (pB != null)
+                if (ProgressWindow != null)
                 {
-                    pB.loadprogressbar(CurrentDoc.PageTo);
+                    ProgressWindow.loadprogressbar(CurrentDoc.PageTo);
                 }
                 Thread.Sleep(300);
-                if (Th.IsAlive)
+                if (ProgressThread.IsAlive)
                 {
-                    Th.Abort();
+                    ProgressThread.Abort();
                 }
                 Thread.Sleep(200);
             }
@@ -776,27 +776,27 @@ namespace Client.Entities
             if (e.PropertyName == "LeftPosition")
             {
                 CheckedValueRec[0] = SeparatorAreaDataContext.LeftPosition;
-                RecP1 = new Point(InputFitting("set", SeparatorAreaDataContext.LeftPosition), RecP1.Y);
-                RecP2 = new Point(RecP1.X + InputFitting("set", CheckedValueRec[2]), RecP2.Y);
+                RecTopLeft = new Point(InputFitting("set", SeparatorAreaDataContext.LeftPosition), RecTopLeft.Y);
+                RecBottomRight = new Point(RecTopLeft.X + InputFitting("set", CheckedValueRec[2]), RecBottomRight.Y);
             }
 
             if (e.PropertyName == "Width")
             {
                 CheckedValueRec[2] = SeparatorAreaDataContext.Width;
-                RecP2 = new Point(RecP1.X + InputFitting("set", SeparatorAreaDataContext.Width), RecP2.Y);
+                RecBottomRight = new Point(RecTopLeft.X + InputFitting("set", SeparatorAreaDataContext.Width), RecBottomRight.Y);
             }
 
             if (e.PropertyName == "Height")
             {
                 CheckedValueRec[3] = SeparatorAreaDataContext.Height;
-                RecP2 = new Point(RecP2.X, RecP1.Y - InputFitting("set", SeparatorAreaDataContext.Height));
+                RecBottomRight = new Point(RecBottomRight.X, RecTopLeft.Y - InputFitting("set", SeparatorAreaDataContext.Height));
             }
 
             if (e.PropertyName == "TopPosition")
             {
                 CheckedValueRec[1] = SeparatorAreaDataContext.TopPosition;
-                RecP1 = new Point(RecP1.X, 842 - InputFitting("set", SeparatorAreaDataContext.TopPosition));
-                RecP2 = new Point(RecP2.X, RecP1.Y - InputFitting("set", CheckedValueRec[3]));
+                RecTopLeft = new Point(RecTopLeft.X, 842 - InputFitting("set", SeparatorAreaDataContext.TopPosition));
+                RecBottomRight = new Point(RecBottomRight.X, RecTopLeft.Y - InputFitting("set", CheckedValueRec[3]));
             }
 
 
@@ -867,14 +867,14 @@ namespace Client.Entities
 
             for (var i = 1; i <= SourceDoc.Pages.Count; i++)
             {
-                var index2 = sourceStrList[i].ToLower().IndexOf(CheckedKeyWord.ToLower());
+                var keywordIndex = sourceStrList[i].ToLower().IndexOf(CheckedKeyWord.ToLower());
 
-                if (index2 >= 0)
+                if (keywordIndex >= 0)
                 {
                     if (CheckedSepStyle == SeparationsArt.dynamisch)
                     {
-                        if (sourceStrList[i].Length > index2 + CheckedKeyWord.Length)
-                            ParameterTextLastStr = sourceStrList[i].Substring(index2 + CheckedKeyWord.Length + 1);
+                        if (sourceStrList[i].Length > keywordIndex + CheckedKeyWord.Length)
+                            ParameterTextLastStr = sourceStrList[i].Substring(keywordIndex + CheckedKeyWord.Length + 1);
                         else ParameterTextLastStr = "";
                         if (ParameterText == ParameterTextLastStr) continue;
 
@@ -943,8 +943,8 @@ namespace Client.Entities
             //neues Schreiben
             var d = new Document(lfdNr, PdfFile, nS, nE);
 
-            string fileName = null;
-            fileName = nS.ToString("000000") + "-" + nE.ToString("000000");
+            string pageRange = null;
+            pageRange = nS.ToString("000000") + "-" + nE.ToString("000000");
 
             //Ausgabe an die Datei vorbereiten
             try
@@ -953,7 +953,7 @@ namespace Client.Entities
                 using PdfDocument doc = PdfDocument.CreateNew();
                 using (MemoryStream stream = new MemoryStream())
                 {
-                    doc.Pages.ImportPages(SourceDoc, fileName, 0);
+                    doc.Pages.ImportPages(SourceDoc, pageRange, 0);
                     doc.Save(stream, SaveFlags.NoIncremental, 0);
                     doc.Dispose();
 
@@ -980,9 +980,9 @@ namespace Client.Entities
                 MainWindow.AddressAdjustmentCheckProcessing(d);
                 MainWindow.DocumentProcess(d);
 
-                if (pB != null)
+                if (ProgressWindow != null)
                 {
-                    pB.loadprogressbar(nE);
+                    ProgressWindow.loadprogressbar(nE);
                 }
             }
             catch (Exception ex)

@@ -191,25 +191,25 @@ namespace Client.Entities
                     // These defaults are used when a child cannot be fully read. The entry is
                     // still added, with id 0, name Fehler, an empty path, the generic error text
                     // and the current time.
-                    var file = "";
-                    var abPfad = "Fehler";
+                    var fullFilename = "";
+                    var fileName = "Fehler";
                     var id = 0;
                     var error = "Fehler beim Auslesen aufgetreten.";
                     var tsp = DateTime.Now;
 
                     try
                     {
-                        abPfad = node.SelectSingleNode(".//name").InnerText;
+                        fileName = node.SelectSingleNode(".//name").InnerText;
                         // Path.Combine returns a rooted name unchanged, so only a relative name
                         // ends up under SessionPath.
-                        file = Path.Combine(SessionPath, abPfad);
+                        fullFilename = Path.Combine(SessionPath, fileName);
                         // A non-numeric id leaves id at 0, because TryParse sets it to zero on
                         // failure.
                         int.TryParse(node.SelectSingleNode(".//id").InnerText, out id);
                         // If parsing fails, TryParse has already set tsp to DateTime.MinValue, and
                         // that value is what the entry keeps, not the current time.
                         if (!DateTime.TryParse(node.SelectSingleNode(".//timestamp").InnerText, out tsp))
-                            log.Error("TimeStamp der Pdf " + abPfad + " konnte nicht ausgelesen werden.");
+                            log.Error("TimeStamp der Pdf " + fileName + " konnte nicht ausgelesen werden.");
                         var errorNode = node.SelectSingleNode(".//errormessage");
                         // SetPdfLog writes errormessage only for notsent entries, so sent entries
                         // get Kein Fehler aufgetreten.
@@ -223,8 +223,8 @@ namespace Client.Entities
                                   " ist ein Fehler aufgetreten.");
                     }
 
-                    var plog = new PdfStatus(id, abPfad, SessionName);
-                    plog.SetPdfStatus(type == "sent", file, error, tsp);
+                    var plog = new PdfStatus(id, fileName, SessionName);
+                    plog.SetPdfStatus(type == "sent", fullFilename, error, tsp);
                     rc.Add(plog);
                 }
             }

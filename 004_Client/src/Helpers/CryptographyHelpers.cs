@@ -6,17 +6,15 @@ namespace Client.Helpers
 {
     static public class CryptographyHelpers
     {
-        static public string CreateHash(string textToEncrypt)
+        static public string CreateHash(string textToHash)
         {
-            string hashedData = string.Empty;
-
-            if (string.IsNullOrEmpty(textToEncrypt))
+            if (string.IsNullOrEmpty(textToHash))
             {
-                return hashedData;
+                return string.Empty;
             }
 
             SHA256Managed Sha256Hash = new SHA256Managed();
-            byte[] clearData = System.Text.Encoding.Unicode.GetBytes(textToEncrypt);
+            byte[] clearData = System.Text.Encoding.Unicode.GetBytes(textToHash);
             return System.Convert.ToBase64String(Sha256Hash.ComputeHash(clearData));
         }
 

@@ -1,7 +1,7 @@
 /*
  * What the manual send stores as JSON next to each PDF of a session (<pdf>.json) and auto mode reads
- * back: the error messages of a letter that may not be sent, or else its recipient and sender
- * address. ErrorMessages starts empty, so the file of a valid letter reads back with no errors.
+ * back: the recipient and sender address of the letter and, for a letter that may not be sent, its
+ * error messages. ErrorMessages starts empty, so the file of a valid letter reads back with no errors.
  */
 using System.Collections.Generic;
 

@@ -51,7 +51,7 @@ namespace Client.Helpers.AddressAdjustmentArea
         private float recipientLeft;
 
         private const float pageWidth = 210;
-        private const float pageHeightDpi = 842;
+        private const float pageHeightPoints = 842;
 
         private bool valueChanged;
         private float currentHeight;
@@ -215,7 +215,7 @@ namespace Client.Helpers.AddressAdjustmentArea
                     addressAreaContext.SenderHeight = senderHeight + yOffsetMM;
                     if (addressAreaContext.SenderHeight > 5 && addressAreaContext.RecipientTopPosition > 7)
                     {
-                        addressAreaContext.RecipientTopPosition = (float)recipientTop - (float)Math.Abs(yOffsetMM);
+                        addressAreaContext.RecipientTopPosition = recipientTop - Math.Abs(yOffsetMM);
                         var sum = addressAreaContext.RecipientTopPosition - addressAreaContext.SenderTopPosition + recipientHeight + Math.Abs(yOffsetMM);
                         if (currentHeight >= sum)
                         {
@@ -284,35 +284,35 @@ namespace Client.Helpers.AddressAdjustmentArea
         {
             if (yOffset > 0)
             {
-                float sum = senderHeight - (ConvertionHelper.ConvertToMM(yOffset));
-                float sender = senderTop + (ConvertionHelper.ConvertToMM(yOffset));
+                float newHeight = senderHeight - (ConvertionHelper.ConvertToMM(yOffset));
+                float newTop = senderTop + (ConvertionHelper.ConvertToMM(yOffset));
 
-                if (sum < 1)
+                if (newHeight < 1)
                 {
                     return;
                 }
-                if (AddressAdjustmentType == AddressAdjustment.Type.Recipient && sum>100)
+                if (AddressAdjustmentType == AddressAdjustment.Type.Recipient && newHeight>100)
                 {
                     return;
                 }
-                if (AddressAdjustmentType == AddressAdjustment.Type.Sender && sum <= 5)
+                if (AddressAdjustmentType == AddressAdjustment.Type.Sender && newHeight <= 5)
                 {
                     return;
                 }
 
-                addressAreaContext.SenderHeight = sum;
-                addressAreaContext.SenderTopPosition = sender;
-                addressAreaContext.SenderBottom = sender + sum; 
+                addressAreaContext.SenderHeight = newHeight;
+                addressAreaContext.SenderTopPosition = newTop;
+                addressAreaContext.SenderBottom = newTop + newHeight; 
             }
             else if (yOffset < 0)
             {
                 float height = senderHeight + (ConvertionHelper.ConvertToMM(Math.Abs(yOffset)));
-                float sender = senderTop - (ConvertionHelper.ConvertToMM(Math.Abs(yOffset)));
-                if (AddressAdjustmentType == AddressAdjustment.Type.Recipient && sender < 1)
+                float newTop = senderTop - (ConvertionHelper.ConvertToMM(Math.Abs(yOffset)));
+                if (AddressAdjustmentType == AddressAdjustment.Type.Recipient && newTop < 1)
                 {
                     return;
                 }
-                if (AddressAdjustmentType == AddressAdjustment.Type.Sender && sender < 1)
+                if (AddressAdjustmentType == AddressAdjustment.Type.Sender && newTop < 1)
                 {
                     return;
                 }
@@ -322,8 +322,8 @@ namespace Client.Helpers.AddressAdjustmentArea
                 }
 
                 addressAreaContext.SenderHeight = height;
-                addressAreaContext.SenderTopPosition = sender;
-                addressAreaContext.SenderBottom = sender + height;
+                addressAreaContext.SenderTopPosition = newTop;
+                addressAreaContext.SenderBottom = newTop + height;
             }
         }
 
@@ -352,13 +352,13 @@ namespace Client.Helpers.AddressAdjustmentArea
 
         private void DrawRecipient(PdfViewer pdfViewerDocument, AddressAdjustmentDataContext addressAreaContext, Rectangle rectangle)
         {
-            var YMinPointsInDesignPage = Convertion.MmToPoints(addressAreaContext.RecipientLeftPosition, 72);
-            var XMinPointsInDesignPage = pageHeightDpi - Convertion.MmToPoints(addressAreaContext.RecipientTopPosition, 72);
-            var YMaxInPointsInDesignPage = Convertion.MmToPoints(addressAreaContext.RecipientLeftPosition, 72) + Convertion.MmToPoints(addressAreaContext.RecipientWidth, 72);
-            var XMaxInPointsInDesignPage = pageHeightDpi - (Convertion.MmToPoints(addressAreaContext.RecipientTopPosition, 72) + Convertion.MmToPoints(addressAreaContext.RecipientHeight, 72));
+            var leftPoints = Convertion.MmToPoints(addressAreaContext.RecipientLeftPosition, 72);
+            var topPoints = pageHeightPoints - Convertion.MmToPoints(addressAreaContext.RecipientTopPosition, 72);
+            var rightPoints = Convertion.MmToPoints(addressAreaContext.RecipientLeftPosition, 72) + Convertion.MmToPoints(addressAreaContext.RecipientWidth, 72);
+            var bottomPoints = pageHeightPoints - (Convertion.MmToPoints(addressAreaContext.RecipientTopPosition, 72) + Convertion.MmToPoints(addressAreaContext.RecipientHeight, 72));
 
-            Point maxpoint = new Point(YMaxInPointsInDesignPage, XMaxInPointsInDesignPage);
-            Point minpoint = new Point(YMinPointsInDesignPage, XMinPointsInDesignPage);
+            Point maxpoint = new Point(rightPoints, bottomPoints);
+            Point minpoint = new Point(leftPoints, topPoints);
 
             Point minXYinCanvas = pdfViewerDocument.PageToClient(0, minpoint);
             Point maxXYinCanvas = pdfViewerDocument.PageToClient(0, maxpoint);
@@ -381,14 +381,14 @@ namespace Client.Helpers.AddressAdjustmentArea
 
         private void DrawSender(PdfViewer pdfViewerDocument, AddressAdjustmentDataContext addressAreaContext, Rectangle rectangle)
         {
-            var YMinPointsInDesignPage = Convertion.MmToPoints(addressAreaContext.SenderLeftPosition, 72);
-            var XMinPointsInDesignPage = pageHeightDpi - Convertion.MmToPoints(addressAreaContext.SenderTopPosition, 72);
+            var leftPoints = Convertion.MmToPoints(addressAreaContext.SenderLeftPosition, 72);
+            var topPoints = pageHeightPoints - Convertion.MmToPoints(addressAreaContext.SenderTopPosition, 72);
 
-            var YMaxInPointsInDesignPage = Convertion.MmToPoints(addressAreaContext.SenderLeftPosition, 72) + Convertion.MmToPoints(addressAreaContext.SenderWidth, 72);
-            var XMaxInPointsInDesignPage = pageHeightDpi - Convertion.MmToPoints(addressAreaContext.SenderTopPosition + addressAreaContext.SenderHeight, 72);
+            var rightPoints = Convertion.MmToPoints(addressAreaContext.SenderLeftPosition, 72) + Convertion.MmToPoints(addressAreaContext.SenderWidth, 72);
+            var bottomPoints = pageHeightPoints - Convertion.MmToPoints(addressAreaContext.SenderTopPosition + addressAreaContext.SenderHeight, 72);
 
-            Point maxpoint = new Point(YMaxInPointsInDesignPage, XMaxInPointsInDesignPage);
-            Point minpoint = new Point(YMinPointsInDesignPage, XMinPointsInDesignPage);
+            Point maxpoint = new Point(rightPoints, bottomPoints);
+            Point minpoint = new Point(leftPoints, topPoints);
 
             Point minXYinCanvas = pdfViewerDocument.PageToClient(0, minpoint);
             Point maxXYinCanvas = pdfViewerDocument.PageToClient(0, maxpoint);
@@ -411,9 +411,9 @@ namespace Client.Helpers.AddressAdjustmentArea
         {
             var item = sender as UIElement;
             item.ReleaseMouseCapture();
-            foreach (var item2 in DocumentCanvas.Children)
+            foreach (var child in DocumentCanvas.Children)
             {
-                UIElement uIElement = item2 as UIElement;
+                UIElement uIElement = child as UIElement;
                 uIElement.ReleaseMouseCapture();
             }
         }
@@ -423,9 +423,9 @@ namespace Client.Helpers.AddressAdjustmentArea
 
             var item = sender as UIElement;
             item.ReleaseMouseCapture();
-            foreach (var item2 in DocumentCanvas.Children)
+            foreach (var child in DocumentCanvas.Children)
             {
-                UIElement uIElement = item2 as UIElement;
+                UIElement uIElement = child as UIElement;
                 uIElement.ReleaseMouseCapture();
             }
             if (CurrentDocument != null)
@@ -439,7 +439,7 @@ namespace Client.Helpers.AddressAdjustmentArea
 
         private void MouseLeftDown(object sender, MouseEventArgs e)
         {
-            ConvertionHelper.Zoom = (float)(PDFDocumentViewer.Zoom * 100);
+            ConvertionHelper.Zoom = PDFDocumentViewer.Zoom * 100;
             AssignAreasCurrentValue(addressAreaContext);
             rectangle = sender as UIElement;
 
