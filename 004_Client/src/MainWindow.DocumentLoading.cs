@@ -132,7 +132,7 @@ namespace Client
             {
                 this.labelOptionMoveContentVertikal.Content = "0mm vertikal";
             }
-            //Check if the modus is active and enable the radio buttons
+            //Check if the modus is active and enable the move buttons
             if (Client.Properties.Settings.Default.MoveContentActive)
             {
                 this.grdOptionMoveContentButtons.IsEnabled = true;
@@ -545,7 +545,7 @@ namespace Client
             bool alertInvalidAttachments = false;
             bool doOptimizeAttachments = false;
             Entities.Attachment firstAttachment = null;
-            // Iterate through the dropped files.
+            // Iterate through the chosen files.
             foreach (string filename in filenames)
             {
                 // it's a PDF file name?
@@ -554,7 +554,7 @@ namespace Client
                     try
                     {
                         // Open the PDF file and check  content.
-                        Entities.Pdf pdf = this.PdfOpen(filename, true/* validate */);
+                        Entities.Pdf pdf = this.PdfOpen(filename, true/* allowScale */);
                         if (pdf != null)
                         {
                             // Check protected attachments.

@@ -343,7 +343,7 @@ namespace Client
 
 		private void buttonOverlaySelect_Click(object sender, RoutedEventArgs e)
 		{
-			string initialDirectory = null;
+			string previousOverlayFilename = null;
 			OpenFileDialog openFileDialog = new OpenFileDialog();
 			openFileDialog.CheckFileExists = true;
 			openFileDialog.Multiselect = false;
@@ -354,14 +354,14 @@ namespace Client
 			if (this.overlayPdf != null)
 			{
 				openFileDialog.InitialDirectory = Path.GetDirectoryName(this.overlayPdf.Fullname);
-				initialDirectory = this.overlayPdf.Fullname;
+				previousOverlayFilename = this.overlayPdf.Fullname;
 			}
 			if (openFileDialog.ShowDialog() == false)
 			{
 				return;
 			}
 			Settings.Default.OverlaySelected = openFileDialog.FileName;
-			if (Settings.Default.OverlaySelected != initialDirectory)
+			if (Settings.Default.OverlaySelected != previousOverlayFilename)
 			{
 				this.overlayPdfaChecked = false;
 				this.LoadAndCheckOverlay(Settings.Default.OverlaySelected);

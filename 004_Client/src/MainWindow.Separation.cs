@@ -276,7 +276,7 @@ namespace Client
 
                 if (lockingProcessId > 0)
                 {
-                    log.Debug(string.Format($"Aktiver Hintergrundprozess mit Id {lockingProcessId} gefunden."));
+                    log.Debug($"Aktiver Hintergrundprozess mit Id {lockingProcessId} gefunden.");
 
                     log.Info("Beende Anwendung automatisch.");
                     this.processIsClosing = true;

@@ -244,7 +244,7 @@ namespace Client.Businesslogic
 
             public bool IsSent { get; private set; } //true, wenn das Dokument schon übertragen wurde
             public bool IsValid { get; private set; } //Zustellung möglich
-            public bool RequiresProcessing { get; private set; } //true, wenn übertragungsfähig, dann ist die PdfData in zu sendenden Format.
+            public bool RequiresProcessing { get; private set; } //true, wenn die Prozessschritte (DocumentProcess) erneut ausgeführt werden müssen.
 
             public bool AddressIsParsed { get; private set; } //true, wenn Address-Attribute gefüllt sind.
             public bool AddressIsValid { get; private set; } //Adresse, PLZ gültig und im Inland, kein Briefgeheimnis, vollständige Anschrift, amtl. Name, Titel, ...
@@ -263,7 +263,7 @@ namespace Client.Businesslogic
             public bool ContentIsMoved { get; private set; } //true, wenn Inhalt verschoben wurde
 
             public bool AddressOptimizationActive { get; private set; } //Die optimale Ausrichtung muss berechnet werden.
-            public string AddressOptimizationSelected { get; private set; } //Max Bottom oder Max Top
+            public string AddressOptimizationSelected { get; private set; } //Name der gewählten Adresskorrektur-Einstellung
 
             public bool AddressIsOptimized { get; private set; } //true, wenn die Anschriften beim Inhalt plaziert wurden.
             public bool CoverSheetIsAdded { get; private set; } //true, wenn die PdfData um ein Deckblatt für die Anschriften ergänzt wurde.

@@ -589,10 +589,10 @@ namespace Client.Entities
             DrawRectangle(currentDoc);
         }
 
-        public void setRecXRightBottom(double xRB, Document currentDoc)
+        public void setRecXRightBottom(double width, Document currentDoc)
         {
-            CheckedValueRec[2] = xRB;
-            RecBottomRight = new Point(RecTopLeft.X + InputFitting("set", xRB), RecBottomRight.Y);
+            CheckedValueRec[2] = width;
+            RecBottomRight = new Point(RecTopLeft.X + InputFitting("set", width), RecBottomRight.Y);
 
             if (PdfViewerDocument.Document == null)
             {
@@ -603,10 +603,10 @@ namespace Client.Entities
             DrawRectangle(currentDoc);
         }
 
-        public void setRecYRightBottom(double yRB, Document currentDoc)
+        public void setRecYRightBottom(double height, Document currentDoc)
         {
-            CheckedValueRec[3] = yRB;
-            RecBottomRight = new Point(RecBottomRight.X, RecTopLeft.Y - InputFitting("set", yRB));
+            CheckedValueRec[3] = height;
+            RecBottomRight = new Point(RecBottomRight.X, RecTopLeft.Y - InputFitting("set", height));
 
             if (PdfViewerDocument.Document == null)
             {
@@ -938,13 +938,13 @@ namespace Client.Entities
             return listDoc;
         }
 
-        private Document GenerateDocs(int nS, int nE, int lfdNr)
+        private Document GenerateDocs(int pageFrom, int pageTo, int lfdNr)
         {
             //neues Schreiben
-            var d = new Document(lfdNr, PdfFile, nS, nE);
+            var d = new Document(lfdNr, PdfFile, pageFrom, pageTo);
 
             string pageRange = null;
-            pageRange = nS.ToString("000000") + "-" + nE.ToString("000000");
+            pageRange = pageFrom.ToString("000000") + "-" + pageTo.ToString("000000");
 
             //Ausgabe an die Datei vorbereiten
             try
@@ -982,7 +982,7 @@ namespace Client.Entities
 
                 if (ProgressWindow != null)
                 {
-                    ProgressWindow.loadprogressbar(nE);
+                    ProgressWindow.loadprogressbar(pageTo);
                 }
             }
             catch (Exception ex)
